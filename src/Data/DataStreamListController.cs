@@ -1,0 +1,100 @@
+using System.Collections.Specialized;
+using TorteDex.SensorExplorer.Model;
+using TorteDex.SensorExplorer.Model.Data;
+using TorteDex.SensorExplorer.Views.ItemList;
+using System.Linq;
+using System;
+using System.Drawing;
+
+namespace TorteDex.SensorExplorer.Controllers.Data
+{
+  /// <summary>
+  /// Keeps the item list in step with the data system's streams, one item per stream with the
+  /// stream stored in Tag.
+  /// </summary>
+  public class DataStreamListController
+  {
+    private readonly IItemListView _dsListView;
+    private readonly IDataSystem _dataSystem;
+    private readonly Image _dsIcon;
+
+    public DataStreamListController (IItemListView dataStreamListView, IDataSystem dataSystem, Image dataStreamIcon)
+    {
+      _dsListView = dataStreamListView;
+      _dataSystem = dataSystem;
+      _dsIcon = dataStreamIcon;
+      _dsListView.CanDragDrop = true;
+
+      _dsListView.RequestAddItem += DsListViewRequestAddItem;
+      _dsListView.RequestRemoveItem += DsListViewRequestRemoveItem;
+      _dsListView.SelectedItems.CollectionChanged += SelectedItemsCollectionChanged;
+      // Only Add and Remove change the list; Reset, Replace and Move are ignored, so a cleared
+      // stream collection leaves stale items behind.
+      _dataSystem.DataStreams.CollectionChanged += DataStreamsCollectionChanged;
+
+      // Fills the list with the streams already present, since the collection handler sees only
+      // later changes.
+      UpdateListItems();
+    }
+
+    private void SelectedItemsCollectionChanged (object sender, NotifyCollectionChangedEventArgs e)
+    {
+      if(e.Action == NotifyCollectionChangedAction.Add) 
+      {
+        var itemListSelected = (ItemListItem)e.NewItems[0];
+      }
+    }
+
+    private void DsListViewRequestRemoveItem (object sender, EventArgs e)
+    {
+    }
+
+    private void DsListViewRequestAddItem (object sender, EventArgs e)
+    {
+    }
+
+    private void DataStreamsCollectionChanged (object sender, NotifyCollectionChangedEventArgs e)
+    {
+      if(e.Action == NotifyCollectionChangedAction.Add)
+      {
+        foreach(var item in e.NewItems)
+        {
+          var ds = (DataStream)item;
+          AddDataStreamToItemList(ds);
+        }
+      }
+      else if(e.Action == NotifyCollectionChangedAction.Remove)
+      {
+        foreach (var item in e.OldItems)
+        {
+          var ds = (DataStream)item;
+
+          // Finds the item by the stream kept in its Tag; First throws when no item matches.
+          var c = _dsListView.ItemList.Where(x => ds.Equals(x.Tag)).First();
+          _dsListView.ItemList.Remove(c);
+        }
+      }
+    }
+
+    private void UpdateListItems ()
+    {
+      _dsListView.ItemList.Clear();
+      
+      foreach (var ds in _dataSystem.DataStreams)
+      {
+        AddDataStreamToItemList(ds);
+      }
+    }
+
+    private void AddDataStreamToItemList(DataStream ds)
+    {
+      var ili = new ItemListItem();
+      ili.Tag = ds;
+      ili.DisplayImage = _dsIcon;
+      ili.PreferredDragDropType = typeof(DataStream);
+      // The syncer only sets the item name from the stream name when it is constructed.
+      var dst = new DataStreamSyncer(ds, ili);
+      _dsListView.ItemList.Add(ili);
+    }
+  }
+}
