@@ -50,7 +50,7 @@ namespace TorteDex.SensorExplorer.Controllers.DataLogger
         // Recording needs live samples, so playback mode is left before a new recording starts.
         if (_dataSystem.DataMode == DataMode.Playback)
         {
-          _dataSystem.ChangeDataMode(DataMode.Sample);
+          _dataSystem.ChangeDataMode(DataMode.LiveData);
         }
         _dataLogger.StartNewRecording();
       }

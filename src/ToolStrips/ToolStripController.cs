@@ -1,5 +1,4 @@
 using System;
-using TorteDex.Common;
 using TorteDex.Devices;
 using TorteDex.SensorExplorer.Model;
 using TorteDex.SensorExplorer.Model.Data;

@@ -1,0 +1,19 @@
+// Stand-in for the Krypton toolkit's message box (ComponentFactory.Krypton.Toolkit, outside code): hands on to
+// System.Windows.Forms.MessageBox.
+using System.Windows.Forms;
+
+namespace ComponentFactory.Krypton.Toolkit
+{
+  public static class KryptonMessageBox
+  {
+    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+    {
+      return MessageBox.Show(text, caption, buttons, icon);
+    }
+
+    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
+    {
+      return MessageBox.Show(text, caption, buttons, icon, defaultButton);
+    }
+  }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using TorteDex.SensorExplorer.Model;
+using TorteDex.SensorExplorer.Views.Device;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorteDex.SensorExplorer.Tests
+{
+  // Starts the program's main window for one test and answers the dialogs it opens.
+  public class TestProgram : Program, IDisposable
+  {
+    public readonly List<string> Captions = new List<string>();
+    public string NextFile;
+
+    public TestProgram()
+    {
+      MainWindow.Show();
+      Pump(50);
+    }
+
+    protected override string AskForFile(FileDialog dialog)
+    {
+      dialog.Dispose();
+      return NextFile;
+    }
+
+    public IEnumerable<Sensor> Sensors => ElementRepo.RetrieveElementList(Common.SensorTypeId).Cast<Sensor>();
+
+    // Answers the next message box (seen by its caption) or form of type T with the given action.
+    public void WhenShown<T>(Action<T> answer) where T : Form
+    {
+      var timer = new System.Windows.Forms.Timer { Interval = 20 };
+      timer.Tick += (s, e) =>
+      {
+        var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f != MainWindow);
+        if (form == null) return;
+        timer.Dispose();
+        answer(form);
+      };
+      timer.Start();
+    }
+
+    public void AnswerMessageBox(DialogResult result)
+    {
+      WhenShown<Form>(f =>
+      {
+        Captions.Add(f.Text);
+        f.DialogResult = result;
+      });
+    }
+
+    public Sensor Connect(string port, Action openDialog = null)
+    {
+      WhenShown<DeviceConnectView>(v =>
+      {
+        v.Port.Text = port;
+        v.ConnectButton.PerformClick();
+      });
+      (openDialog ?? (() => MainWindow.MenuView.Sensor.DropDownItems[0].PerformClick()))();
+      return Sensors.Last();
+    }
+
+    public static void Pump(int milliseconds)
+    {
+      var end = DateTime.Now.AddMilliseconds(milliseconds);
+      do
+      {
+        Application.DoEvents();
+        Thread.Sleep(5);
+      } while (DateTime.Now < end);
+    }
+
+    public static void Click(ToolStrip strip, string text)
+    {
+      strip.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+    }
+
+    public void Dispose()
+    {
+      foreach (var sensor in Sensors.ToList()) DisconnectSensorFromSystem(sensor);
+      MainWindow.Dispose();
+    }
+  }
+}
