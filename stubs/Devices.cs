@@ -17,47 +17,29 @@ namespace TorteDex.Devices
   public abstract class VnDevice
   {
     public static readonly int[] SupportedBaudrates = { 9600, 19200, 38400, 57600, 115200, 128000, 230400, 460800, 921600 };
+    protected readonly DeviceStream Stream = new DeviceStream();
 
-    protected VnDevice(string portName, int baudrate)
+    protected VnDevice(string portName)
     {
       SerialPortName = portName;
-      Baudrate = baudrate;
-      AssociatedSafeSimpleStream = new DeviceStream(this);
     }
 
     public string SerialPortName { get; }
-    public int Baudrate { get; }
     public abstract bool IsVn100 { get; }
-    public ISimpleStream AssociatedSafeSimpleStream { get; }
+    public ISimpleStream AssociatedSafeSimpleStream => Stream;
+  }
 
-    protected abstract string AnswerCommand(string command);
+  // The device's end of its line: what it sends arrives as received text, and each written line is a command it answers.
+  public class DeviceStream : ISimpleStream
+  {
+    public Func<string, string> AnswerCommand;
+    public event EventHandler<string> TextReceived;
 
-    protected void WriteLine(string line)
+    public void Send(string line) => TextReceived?.Invoke(this, line + "\r\n");
+
+    public void Write(string text)
     {
-      ((DeviceStream)AssociatedSafeSimpleStream).Send(line + "\r\n");
-    }
-
-    private class DeviceStream : ISimpleStream
-    {
-      private readonly VnDevice _device;
-
-      public DeviceStream(VnDevice device)
-      {
-        _device = device;
-      }
-
-      public event EventHandler<string> TextReceived;
-
-      public void Send(string text)
-      {
-        TextReceived?.Invoke(this, text);
-      }
-
-      public void Write(string text)
-      {
-        foreach (var line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-          _device.WriteLine(_device.AnswerCommand(line.Trim()));
-      }
+      foreach (var line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) Send(AnswerCommand(line.Trim()));
     }
   }
 
@@ -75,8 +57,9 @@ namespace TorteDex.Devices
     private double _time;
     private double[] _tare = new double[3], _hsiOffset = new double[3], _hsiScale = { 1, 1, 1 };
 
-    public Vn100(string portName, int baudrate) : base(portName, baudrate)
+    public Vn100(string portName, int baudrate) : base(portName)
     {
+      Stream.AnswerCommand = AnswerCommand;
       _timer.Tick += (s, e) => Step();
     }
 
@@ -154,7 +137,7 @@ namespace TorteDex.Devices
         AngularRate = new Vector3(dl - dy * sp, dp * cl + dy * cp * sl, -dp * sl + dy * cp * cl)
       };
       AsyncDataReceived?.Invoke(this, args);
-      WriteLine(Format("$VNYMR", args.YawPitchRoll.ToVector3InDegs(), args.MagneticField, args.Acceleration, args.AngularRate));
+      Stream.Send(Format("$VNYMR", args.YawPitchRoll.ToVector3InDegs(), args.MagneticField, args.Acceleration, args.AngularRate));
     }
 
     private static string Format(string header, params Vector[] vectors)
@@ -165,16 +148,10 @@ namespace TorteDex.Devices
       return text;
     }
 
-    protected override string AnswerCommand(string command)
+    // Answers a read of the yaw, pitch and roll register; other commands are refused.
+    private string AnswerCommand(string command)
     {
-      if (!IsConnected) return "$VNERR,not connected";
-      if (command == "$VNTAR")
-      {
-        Tare(true);
-        return command;
-      }
-      if (command == "$VNRRG,8") return Format(command, CurrentYawPitchRoll().ToVector3InDegs());
-      return "$VNERR,unknown command " + command;
+      return IsConnected && command == "$VNRRG,8" ? Format(command, CurrentYawPitchRoll().ToVector3InDegs()) : "$VNERR," + command;
     }
   }
 }
