@@ -36,19 +36,11 @@ namespace TorteDex.SensorExplorer
       set { Progress.Visible = _displayProgressBar = value; }
     }
 
-    public void UpdateStatusBar(string message)
-    {
-      Message.Text = message;
-    }
+    public void UpdateStatusBar(string message) => Message.Text = message;
 
-    public void SetProgressBarValue(double value)
-    {
-      Progress.Value = (int)value;
-    }
+    public void SetProgressBarValue(double value) => Progress.Value = (int)value;
   }
 
-  // The menu, tool strip and status strip around the project tree, sensor and data stream lists, a workspace
-  // where a dropped data stream opens a vector view, and the terminal, log and data panels.
   public class MainWindow : Form
   {
     public readonly MenuView MenuView = new MenuView();

@@ -2,11 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security;
+using System.Threading;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using SensorExplorer.Controllers.Playback;
+using TorteDex.Devices;
+using TorteDex.Maths.LinearAlgebra;
+using TorteDex.Maths.Navigation;
 using TorteDex.SensorExplorer.Controllers;
 using TorteDex.SensorExplorer.Controllers.Data;
 using TorteDex.SensorExplorer.Controllers.DataLogger;
@@ -25,6 +31,7 @@ using TorteDex.SensorExplorer.Model.Data.Export;
 using TorteDex.SensorExplorer.Model.DeviceConnect;
 using TorteDex.SensorExplorer.Model.Extensions;
 using TorteDex.SensorExplorer.Model.Graphics;
+using TorteDex.SensorExplorer.Model.Graphing;
 using TorteDex.SensorExplorer.Model.Logging;
 using TorteDex.SensorExplorer.Model.Mapping;
 using TorteDex.SensorExplorer.Model.ProgramSystem;
@@ -35,6 +42,7 @@ using TorteDex.SensorExplorer.Model.Systems;
 using TorteDex.SensorExplorer.Model.Windowing;
 using TorteDex.SensorExplorer.Views.Data.Export;
 using TorteDex.SensorExplorer.Views.Device;
+using TorteDex.SensorExplorer.Views.Mapping;
 using TorteDex.SensorExplorer.Views.Plotting;
 using TorteDex.SensorExplorer.Views.ProgramOptions;
 using TorteDex.SensorExplorer.Views.ProgramSystem;
@@ -84,6 +92,9 @@ namespace TorteDex.SensorExplorer
     public readonly Hacks Hacks;
     public readonly MainWindow MainWindow;
     public readonly TerminalController TerminalController;
+    public readonly Dictionary<object, Form> Windows = new Dictionary<object, Form>();
+    public readonly Dictionary<Sensor, Vector3[]> LastHardSoftIronResults = new Dictionary<Sensor, Vector3[]>();
+    public const int HsiSampleCount = 160;
     private readonly DeviceConnectTypes _deviceConnectTypes;
 
     public Program()
@@ -119,6 +130,17 @@ namespace TorteDex.SensorExplorer
       {
         if (e.NewItems != null) foreach (Sensor sensor in e.NewItems) TerminalController.AutomaticallyConnectToSensor(sensor);
       });
+      foreach (var id in new[] { Common.GraphTypeId, Common.MapTypeId })
+        ElementRepo.RegisterElementListChangedListener(id, (s, e) =>
+        {
+          foreach (var added in e.NewItems ?? new object[0])
+            (Windows[added] = added is Graph ? new GraphWindow((Graph)added, DataSystem) : (Form)new MapWindow((Map)added)).Show(MainWindow);
+          foreach (var removed in e.OldItems ?? new object[0])
+          {
+            if (!Windows[removed].IsDisposed) Windows[removed].Close();
+            Windows.Remove(removed);
+          }
+        });
       if (DisplaySensorConnectOnProgramStartup) w.Shown += (s, e) => AttemptConnectionToNewSensor();
     }
 
@@ -176,7 +198,6 @@ namespace TorteDex.SensorExplorer
       }
     }
 
-    // Shows a file dialog and gives the chosen path, or null when it is cancelled.
     protected virtual string AskForFile(FileDialog dialog)
     {
       using (dialog)
@@ -197,15 +218,9 @@ namespace TorteDex.SensorExplorer
       if (sensor != null) SensorSystem.DisconnectSensor(sensor);
     }
 
-    public void AlertUser(string message, string caption)
-    {
-      KryptonMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
-    }
+    public void AlertUser(string message, string caption) => KryptonMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-    public void AttemptExit()
-    {
-      MainWindow.Close();
-    }
+    public void AttemptExit() => MainWindow.Close();
 
     public void DisplayProgramOptions()
     {
@@ -216,10 +231,7 @@ namespace TorteDex.SensorExplorer
       }
     }
 
-    public void AttemptNewProject()
-    {
-      ProjectSystem.NewProject();
-    }
+    public void AttemptNewProject() => ProjectSystem.NewProject();
 
     public void AttemptOpeningProject()
     {
@@ -227,15 +239,9 @@ namespace TorteDex.SensorExplorer
       if (path != null) ProjectSystem.OpenProject(path);
     }
 
-    public void ShowHelpContents()
-    {
-      Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
-    }
+    public void ShowHelpContents() => Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
 
-    public void DisplayAboutBox()
-    {
-      AlertUser("TorteDex Sensor Explorer\r\nVersion " + typeof(Program).Assembly.GetName().Version, "About Sensor Explorer");
-    }
+    public void DisplayAboutBox() => AlertUser("TorteDex Sensor Explorer\r\nVersion " + typeof(Program).Assembly.GetName().Version, "About Sensor Explorer");
 
     private void OpenExportWizard(IDataSet dataSet)
     {
@@ -248,17 +254,99 @@ namespace TorteDex.SensorExplorer
       }
     }
 
-    public void CreateNewGraph() { throw new NotImplementedException(); }
-    public void DisplayInsDevelopmentGraphs(DataStream[] dataStreams) { throw new NotImplementedException(); }
-    public void CreateNewDerivedDataStream() { throw new NotImplementedException(); }
-    public void PerformActionViewPathOnEarth(IDataSet dataSet) { throw new NotImplementedException(); }
-    public void PerformActionPlaybackPathOnEarth(IDataSet dataSet) { throw new NotImplementedException(); }
-    public void PerformActionPlaybackPathForSamsung(IDataSet dataSet) { throw new NotImplementedException(); }
-    public void PlaceSensorAsObjectInNewMap(Sensor sensor) { throw new NotImplementedException(); }
-    public void PlaceSensorAsCameraInNewPanoramicView(Sensor sensor) { throw new NotImplementedException(); }
-    public void PerformHardSoftIronCalibration(Sensor sensor) { throw new NotImplementedException(); }
-    public void Perform3DHardSoftIronCalibrationNew(Sensor sensor) { throw new NotImplementedException(); }
-    public void Perform2DHardSoftIronCalibration(Sensor sensor) { throw new NotImplementedException(); }
-    public void WriteLastComputedHsiParameters(Sensor sensor) { throw new NotImplementedException(); }
+    public void CreateNewGraph() => GraphingSystem.CreateGraph();
+    public void DisplayInsDevelopmentGraphs(DataStream[] dataStreams) => GraphingSystem.CreateGraph(dataStreams);
+    public void PlaceSensorAsObjectInNewMap(Sensor sensor) => MapSystem.CreateNewMap().Objects.Add(sensor);
+    public void PlaceSensorAsCameraInNewPanoramicView(Sensor sensor) => MapSystem.CreateNewMap(true).MainCamera = MapSystem.CreateCameraLinkedToSensor(sensor);
+
+    public void CreateNewDerivedDataStream()
+    {
+      using (var form = new Form { Text = "New Derived Data Stream", ClientSize = new System.Drawing.Size(300, 40) })
+      {
+        var choice = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name", Width = 200 };
+        choice.Items.AddRange(DataSystem.DataStreams.Where(d => d.Type == typeof(Vector3)).ToArray());
+        var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Left = 210 };
+        form.Controls.AddRange(new Control[] { choice, ok });
+        if (form.ShowDialog(MainWindow) != DialogResult.OK || choice.SelectedItem == null) return;
+        var source = (DataStream)choice.SelectedItem;
+        var derived = new DataStream(source.Name + " Magnitude", typeof(double));
+        DataSystem.AddDataStreamListener((id, values) =>
+        {
+          if (values[0] != null) DataSystem.PublishSample(new[] { derived }, new object[] { ((Vector)values[0]).Magnitude }, DataSystem.DataMode);
+        }, null, new[] { source });
+        DataSystem.DataStreams.Add(derived);
+      }
+    }
+
+    public void PerformActionViewPathOnEarth(IDataSet dataSet) => ShowPathOnEarth(dataSet, false);
+    public void PerformActionPlaybackPathOnEarth(IDataSet dataSet) => ShowPathOnEarth(dataSet, true);
+    public void PerformActionPlaybackPathForSamsung(IDataSet dataSet) => ShowPathOnEarth(dataSet, true);
+
+    // Writes the data set's Location samples as a KML path, or as a point per sample with its time, and opens it.
+    private void ShowPathOnEarth(IDataSet dataSet, bool timeStamped)
+    {
+      var index = Array.FindIndex(dataSet.DataStreams, d => d.Type == typeof(Location));
+      if (index < 0)
+      {
+        AlertUser("The data set '" + dataSet.Name + "' has no Location stream.", "No Path");
+        return;
+      }
+      var start = DateTime.UtcNow.Date;
+      var points = dataSet.Samples.Where(p => p.Values[index] != null).Select(p => Tuple.Create(start.AddSeconds(p.TimeInSeconds),
+        string.Format(CultureInfo.InvariantCulture, "{1},{0},{2}", ((Location)p.Values[index]).Lla.Components.Cast<object>().ToArray()))).ToList();
+      var body = timeStamped
+        ? string.Concat(points.Select(p => "<Placemark><TimeStamp><when>" + p.Item1.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") + "</when></TimeStamp><Point><coordinates>" + p.Item2 + "</coordinates></Point></Placemark>"))
+        : "<Placemark><LineString><coordinates>" + string.Join(" ", points.Select(p => p.Item2)) + "</coordinates></LineString></Placemark>";
+      var path = Path.Combine(Path.GetTempPath(), dataSet.Name + ".kml");
+      File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>" + SecurityElement.Escape(dataSet.Name) + "</name>" + body + "</Document></kml>");
+      LoggingSystem.AppendLog(LogLevel.Info, "Earth", "Path of '" + dataSet.Name + "' written to " + path);
+      Process.Start(path);
+    }
+
+    public void PerformHardSoftIronCalibration(Sensor sensor) => CalibrateHardSoftIron(sensor, 3);
+    public void Perform3DHardSoftIronCalibrationNew(Sensor sensor) => CalibrateHardSoftIron(sensor, 3);
+    public void Perform2DHardSoftIronCalibration(Sensor sensor) => CalibrateHardSoftIron(sensor, 2);
+
+    // Collects the sensor's magnetic samples; offset = (max + min) / 2 and scale = mean radius / radius, per axis.
+    private void CalibrateHardSoftIron(Sensor sensor, int axes)
+    {
+      var device = (Vn100)sensor.LowLevelAccess;
+      var samples = new List<double[]>();
+      EventHandler<Vn100DataEventArgs> collect = (s, e) => samples.Add(e.MagneticField.Components);
+      device.AsyncDataReceived += collect;
+      while (samples.Count < HsiSampleCount && device.IsConnected)
+      {
+        MainWindow.StatusBar.UpdateStatusBar(string.Format("Collecting magnetic samples of {0}: {1} of {2}", sensor.Name, samples.Count, HsiSampleCount));
+        Application.DoEvents();
+        Thread.Sleep(10);
+      }
+      device.AsyncDataReceived -= collect;
+      if (samples.Count < HsiSampleCount) return;
+      var offset = new double[3];
+      var radius = new double[] { 1, 1, 1 };
+      for (var i = 0; i < axes; i++)
+      {
+        double max = samples.Max(m => m[i]), min = samples.Min(m => m[i]);
+        offset[i] = (max + min) / 2;
+        radius[i] = (max - min) / 2;
+      }
+      var scale = radius.Select((r, i) => i < axes ? radius.Take(axes).Average() / r : 1).ToArray();
+      LastHardSoftIronResults[sensor] = new[] { new Vector3(offset[0], offset[1], offset[2]), new Vector3(scale[0], scale[1], scale[2]) };
+      MainWindow.StatusBar.UpdateStatusBar("Hard/soft iron calibration of " + sensor.Name + " done");
+      Func<double[], string> axesText = v => string.Join(", ", v.Take(axes).Select((x, i) => "XYZ"[i] + " " + x.ToString("0.000", CultureInfo.InvariantCulture)));
+      AlertUser("Offsets: " + axesText(offset) + "\r\nScales: " + axesText(scale), "Hard/Soft Iron Calibration");
+    }
+
+    public void WriteLastComputedHsiParameters(Sensor sensor)
+    {
+      Vector3[] result;
+      if (!LastHardSoftIronResults.TryGetValue(sensor, out result))
+      {
+        AlertUser("No hard/soft iron calibration has been computed for " + sensor.Name + ".", "Write HSI Coefficients");
+        return;
+      }
+      ((Vn100)sensor.LowLevelAccess).WriteHardSoftIronCompensation(result[0], result[1]);
+      MainWindow.StatusBar.UpdateStatusBar("HSI coefficients written to " + sensor.Name);
+    }
   }
 }

@@ -40,9 +40,6 @@ namespace TorteDex.Communication
       _port.Close();
     }
 
-    public void Write(string text)
-    {
-      _port.Write(text);
-    }
+    public void Write(string text) => _port.Write(text);
   }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the TorteDex.Devices library and the VN-100 sensor board (a device, not rebuilt): a simulated
-// board that turns slowly and reports attitude, magnetic field, acceleration and angular rate at 20 Hz.
+// board that keeps turning and reports attitude, magnetic field, acceleration and angular rate at 20 Hz.
 using System;
 using System.Globalization;
 using System.Windows.Forms;
@@ -19,10 +19,7 @@ namespace TorteDex.Devices
     public static readonly int[] SupportedBaudrates = { 9600, 19200, 38400, 57600, 115200, 128000, 230400, 460800, 921600 };
     protected readonly DeviceStream Stream = new DeviceStream();
 
-    protected VnDevice(string portName)
-    {
-      SerialPortName = portName;
-    }
+    protected VnDevice(string portName) => SerialPortName = portName;
 
     public string SerialPortName { get; }
     public abstract bool IsVn100 { get; }
@@ -98,7 +95,7 @@ namespace TorteDex.Devices
     // Yaw, pitch and roll in degrees of the simulated motion at a time in seconds.
     private static double[] Angles(double t)
     {
-      return new[] { 40 * t, 70 * Math.Sin(0.9 * t), 160 * Math.Sin(0.5 * t) };
+      return new[] { 90 * t, 80 * Math.Sin(1.6 * t), 179 * Math.Sin(0.8 * t) };
     }
 
     private YawPitchRoll CurrentYawPitchRoll()
@@ -149,9 +146,6 @@ namespace TorteDex.Devices
     }
 
     // Answers a read of the yaw, pitch and roll register; other commands are refused.
-    private string AnswerCommand(string command)
-    {
-      return IsConnected && command == "$VNRRG,8" ? Format(command, CurrentYawPitchRoll().ToVector3InDegs()) : "$VNERR," + command;
-    }
+    private string AnswerCommand(string command) => IsConnected && command == "$VNRRG,8" ? Format(command, CurrentYawPitchRoll().ToVector3InDegs()) : "$VNERR," + command;
   }
 }

@@ -6,14 +6,8 @@ namespace ComponentFactory.Krypton.Toolkit
 {
   public static class KryptonMessageBox
   {
-    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
-    {
-      return MessageBox.Show(text, caption, buttons, icon);
-    }
+    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) => MessageBox.Show(text, caption, buttons, icon);
 
-    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
-    {
-      return MessageBox.Show(text, caption, buttons, icon, defaultButton);
-    }
+    public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton) => MessageBox.Show(text, caption, buttons, icon, defaultButton);
   }
 }

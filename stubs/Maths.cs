@@ -10,10 +10,7 @@ namespace TorteDex.Maths.LinearAlgebra
   {
     public readonly double[] Components;
 
-    public Vector(params double[] components)
-    {
-      Components = components;
-    }
+    public Vector(params double[] components) => Components = components;
 
     public double this[int index] => Components[index];
 
@@ -47,19 +44,13 @@ namespace TorteDex.Maths.Kinematics
     public double PitchInDegs { get; }
     public double RollInDegs { get; }
 
-    public Vector3 ToVector3InDegs()
-    {
-      return new Vector3(YawInDegs, PitchInDegs, RollInDegs);
-    }
+    public Vector3 ToVector3InDegs() => new Vector3(YawInDegs, PitchInDegs, RollInDegs);
   }
 
   [Serializable]
   public class Attitude
   {
-    public Attitude(YawPitchRoll ypr)
-    {
-      AsYpr = ypr;
-    }
+    public Attitude(YawPitchRoll ypr) => AsYpr = ypr;
 
     public YawPitchRoll AsYpr { get; }
   }
@@ -70,10 +61,7 @@ namespace TorteDex.Maths.Navigation
   [Serializable]
   public class Location
   {
-    public Location(double latitudeInDegs, double longitudeInDegs, double altitudeInMeters)
-    {
-      Lla = new Vector3(latitudeInDegs, longitudeInDegs, altitudeInMeters);
-    }
+    public Location(double latitudeInDegs, double longitudeInDegs, double altitudeInMeters) => Lla = new Vector3(latitudeInDegs, longitudeInDegs, altitudeInMeters);
 
     public Vector3 Lla { get; }
   }

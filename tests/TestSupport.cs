@@ -14,6 +14,7 @@ namespace TorteDex.SensorExplorer.Tests
   // Starts the program's main window for one test and answers the dialogs it opens.
   public class TestProgram : Program, IDisposable
   {
+    static readonly List<IDisposable> Timers = new List<IDisposable>();
     public readonly List<string> Captions = new List<string>();
     public string NextFile;
 
@@ -31,16 +32,18 @@ namespace TorteDex.SensorExplorer.Tests
 
     public IEnumerable<Sensor> Sensors => ElementRepo.RetrieveElementList(Common.SensorTypeId).Cast<Sensor>();
 
-    // Answers the next message box (seen by its caption) or form of type T with the given action.
-    public void WhenShown<T>(Action<T> answer) where T : Form
+    // Answers the next form of type T that opens (a message box when T is Form) with the given action.
+    public static void WhenShown<T>(Action<T> answer) where T : Form
     {
       var timer = new System.Windows.Forms.Timer { Interval = 20 };
+      Timers.Add(timer);
+      var seen = 0;
       timer.Tick += (s, e) =>
       {
-        var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f != MainWindow);
-        if (form == null) return;
+        var form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && !(f is MainWindow) && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
+        if (form == null || seen++ < 2) return;
         timer.Dispose();
-        answer(form);
+        form.BeginInvoke(new Action(() => answer(form)));
       };
       timer.Start();
     }
@@ -84,6 +87,7 @@ namespace TorteDex.SensorExplorer.Tests
     {
       foreach (var sensor in Sensors.ToList()) DisconnectSensorFromSystem(sensor);
       MainWindow.Dispose();
+      Timers.ForEach(t => t.Dispose());
     }
   }
 }

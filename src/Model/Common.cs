@@ -69,10 +69,7 @@ namespace TorteDex.SensorExplorer.Model
       return list;
     }
 
-    public void RegisterElementListChangedListener(string elementTypeId, NotifyCollectionChangedEventHandler listener)
-    {
-      RetrieveElementList(elementTypeId).CollectionChanged += listener;
-    }
+    public void RegisterElementListChangedListener(string elementTypeId, NotifyCollectionChangedEventHandler listener) => RetrieveElementList(elementTypeId).CollectionChanged += listener;
 
     public void UnregisterElementListChangedListener(NotifyCollectionChangedEventHandler listener)
     {
@@ -86,10 +83,7 @@ namespace TorteDex.SensorExplorer.Model
       PrimarySelectedElementChanged?.Invoke(this, new SingleValueEventArgs<object>(element));
     }
 
-    public void AddElement(string elementTypeId, object element)
-    {
-      RetrieveElementList(elementTypeId).Add(element);
-    }
+    public void AddElement(string elementTypeId, object element) => RetrieveElementList(elementTypeId).Add(element);
 
     public void RemoveElement(string elementTypeId, object element)
     {

@@ -58,10 +58,7 @@ namespace TorteDex.SensorExplorer.Model
       State = PlaybackState.Paused;
     }
 
-    private double CurrentPosition()
-    {
-      return _position + (DateTime.Now - _playStarted).TotalSeconds;
-    }
+    private double CurrentPosition() => _position + (DateTime.Now - _playStarted).TotalSeconds;
 
     private void Rewind()
     {

@@ -51,10 +51,7 @@ namespace TorteDex.SensorExplorer.Model.Data
       }) { IsBackground = true }.Start();
     }
 
-    private void Finished()
-    {
-      SimulationFinished?.Invoke(this, EventArgs.Empty);
-    }
+    private void Finished() => SimulationFinished?.Invoke(this, EventArgs.Empty);
 
     // Yaw, pitch and roll in radians from the acceleration (gravity) and the tilt-compensated magnetic field.
     private static double[] MeasuredAngles(double[] a, double[] m)
@@ -79,9 +76,6 @@ namespace TorteDex.SensorExplorer.Model.Data
       return result;
     }
 
-    private static double Wrap(double radians)
-    {
-      return Math.Atan2(Math.Sin(radians), Math.Cos(radians));
-    }
+    private static double Wrap(double radians) => Math.Atan2(Math.Sin(radians), Math.Cos(radians));
   }
 }

@@ -91,9 +91,6 @@ namespace TorteDex.SensorExplorer.Model.Data
       return column == cells.Length ? new DataSample(time, values) : null;
     }
 
-    private static bool TryRead(string text, out double value)
-    {
-      return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-    }
+    private static bool TryRead(string text, out double value) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
   }
 }

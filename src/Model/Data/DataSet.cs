@@ -34,6 +34,7 @@ namespace TorteDex.SensorExplorer.Model.Data
     string Name { get; }
     DataStream[] DataStreams { get; }
     IEnumerable<DataSample> Samples { get; }
+    int SampleCount { get; }
     event EventHandler DataSetIsCorreupt;
   }
 
@@ -54,7 +55,6 @@ namespace TorteDex.SensorExplorer.Model.Data
     public string Name { get; }
     public DataStream[] DataStreams { get; }
 
-    // Set where a source could not be read past the samples held.
     public bool IsCorrupt { get; set; }
 
     public IEnumerable<DataSample> Samples
@@ -66,14 +66,10 @@ namespace TorteDex.SensorExplorer.Model.Data
       }
     }
 
-    public void AddSample(double timeInSeconds, object[] values)
-    {
-      _samples.Add(new DataSample(timeInSeconds, values));
-    }
+    public int SampleCount => _samples.Count;
 
-    public void ClearSamples()
-    {
-      _samples.Clear();
-    }
+    public void AddSample(double timeInSeconds, object[] values) => _samples.Add(new DataSample(timeInSeconds, values));
+
+    public void ClearSamples() => _samples.Clear();
   }
 }

@@ -12,7 +12,6 @@ namespace TorteDex.SensorExplorer.Model.Data
   {
     ObservableCollection<DataStream> DataStreams { get; }
     DataMode DataMode { get; }
-    bool IsLiveDataPaused { get; }
     event EventHandler<DoubleValueEventArgs<DataStream[], object[]>> LiveSampleReceived;
     void AddDataStreamListener(Action<object, object[]> listener, object listenId, DataStream[] dataStreams);
     void ChangeDataMode(DataMode dataMode);
@@ -44,15 +43,9 @@ namespace TorteDex.SensorExplorer.Model.Data
     public bool IsLiveDataPaused { get; private set; }
     public event EventHandler<DoubleValueEventArgs<DataStream[], object[]>> LiveSampleReceived;
 
-    public void AddDataStreamListener(Action<object, object[]> listener, object listenId, DataStream[] dataStreams)
-    {
-      _listeners.Add(Tuple.Create(listener, listenId, dataStreams));
-    }
+    public void AddDataStreamListener(Action<object, object[]> listener, object listenId, DataStream[] dataStreams) => _listeners.Add(Tuple.Create(listener, listenId, dataStreams));
 
-    public void ChangeDataMode(DataMode dataMode)
-    {
-      DataMode = dataMode;
-    }
+    public void ChangeDataMode(DataMode dataMode) => DataMode = dataMode;
 
     public void PauseLiveData() { IsLiveDataPaused = true; }
 
@@ -83,9 +76,6 @@ namespace TorteDex.SensorExplorer.Model.Data
       _log.AppendLog(LogLevel.Info, "Data", "Data set '" + dataSet.Name + "' removed from the project.");
     }
 
-    public void ExportDataRecording(IDataSet dataSet)
-    {
-      _openExportWizard(dataSet);
-    }
+    public void ExportDataRecording(IDataSet dataSet) => _openExportWizard(dataSet);
   }
 }

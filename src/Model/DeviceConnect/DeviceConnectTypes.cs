@@ -31,14 +31,8 @@ namespace TorteDex.SensorExplorer.Model.DeviceConnect
   {
     private readonly IElementRepository _elementRepo;
 
-    public DeviceConnectTypes(IElementRepository elementRepo)
-    {
-      _elementRepo = elementRepo;
-    }
+    public DeviceConnectTypes(IElementRepository elementRepo) => _elementRepo = elementRepo;
 
-    public IEnumerable<DeviceConnectType> GetAvailableDeviceConnectTypes()
-    {
-      return _elementRepo.RetrieveElementList(Common.DevicePackageTypeId).Cast<ISensorPackageV1>().Select(p => new DeviceConnectType(p.DispayName)).ToList();
-    }
+    public IEnumerable<DeviceConnectType> GetAvailableDeviceConnectTypes() => _elementRepo.RetrieveElementList(Common.DevicePackageTypeId).Cast<ISensorPackageV1>().Select(p => new DeviceConnectType(p.DispayName)).ToList();
   }
 }

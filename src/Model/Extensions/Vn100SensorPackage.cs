@@ -21,17 +21,11 @@ namespace TorteDex.SensorExplorer.Model.Extensions
   {
     private readonly IDataSystem _dataSystem;
 
-    public Vn100SensorPackage(IDataSystem dataSystem)
-    {
-      _dataSystem = dataSystem;
-    }
+    public Vn100SensorPackage(IDataSystem dataSystem) => _dataSystem = dataSystem;
 
     public string DispayName => "VN-100";
 
-    public bool CanHandleThisSensor(Sensor sensor)
-    {
-      return sensor.LowLevelAccess is Vn100;
-    }
+    public bool CanHandleThisSensor(Sensor sensor) => sensor.LowLevelAccess is Vn100;
 
     public IDictionary<string, EventHandler> GetCommonCommandsForDevice(Sensor sensor)
     {
@@ -53,9 +47,6 @@ namespace TorteDex.SensorExplorer.Model.Extensions
       return new Sensor("VN-100 on " + connectionParameters.PortName, "VN-100", device, streams);
     }
 
-    public void DisconnectSensor(Sensor sensor)
-    {
-      ((Vn100)sensor.LowLevelAccess).Disconnect();
-    }
+    public void DisconnectSensor(Sensor sensor) => ((Vn100)sensor.LowLevelAccess).Disconnect();
   }
 }

@@ -31,9 +31,6 @@ namespace TorteDex.SensorExplorer.Model.Graphics
       set { _projection = value; Changed("ThreeDViewProjection"); }
     }
 
-    private void Changed(string propertyName)
-    {
-      PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
+    private void Changed(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
   }
 }

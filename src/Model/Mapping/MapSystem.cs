@@ -5,10 +5,7 @@ namespace TorteDex.SensorExplorer.Model.Mapping
 {
   public class Camera
   {
-    public Camera(Sensor linkedSensor)
-    {
-      LinkedSensor = linkedSensor;
-    }
+    public Camera(Sensor linkedSensor) => LinkedSensor = linkedSensor;
 
     public Sensor LinkedSensor { get; }
   }
@@ -53,10 +50,7 @@ namespace TorteDex.SensorExplorer.Model.Mapping
     private readonly IElementRepository _elementRepo;
     private int _mapCount;
 
-    public MapSystem(IElementRepository elementRepo)
-    {
-      _elementRepo = elementRepo;
-    }
+    public MapSystem(IElementRepository elementRepo) => _elementRepo = elementRepo;
 
     public Map CreateNewMap(bool isPanoramic = false)
     {
@@ -65,15 +59,8 @@ namespace TorteDex.SensorExplorer.Model.Mapping
       return map;
     }
 
-    // The stand-in map loads at once.
-    public Map CreateNewMapAndWaitForLoad()
-    {
-      return CreateNewMap();
-    }
+    public Map CreateNewMapAndWaitForLoad() => CreateNewMap();
 
-    public Camera CreateCameraLinkedToSensor(Sensor sensor)
-    {
-      return new Camera(sensor);
-    }
+    public Camera CreateCameraLinkedToSensor(Sensor sensor) => new Camera(sensor);
   }
 }

@@ -50,10 +50,7 @@ namespace TorteDex.SensorExplorer.Model.ProgramSystem
   {
     private readonly IDataSystem _dataSystem;
 
-    public Hacks(IDataSystem dataSystem)
-    {
-      _dataSystem = dataSystem;
-    }
+    public Hacks(IDataSystem dataSystem) => _dataSystem = dataSystem;
 
     // Polls the device's yaw, pitch and roll into a new stream of the sensor until the device stops answering.
     public DataStream CreatePollingAgent(Sensor sensor, int rateInHz)

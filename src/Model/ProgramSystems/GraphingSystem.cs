@@ -48,9 +48,6 @@ namespace TorteDex.SensorExplorer.Model.ProgramSystems
       return graph;
     }
 
-    public void RemoveGraph(Graph graph)
-    {
-      _elementRepo.RemoveElement(Common.GraphTypeId, graph);
-    }
+    public void RemoveGraph(Graph graph) => _elementRepo.RemoveElement(Common.GraphTypeId, graph);
   }
 }

@@ -41,9 +41,6 @@ namespace TorteDex.SensorExplorer.Model.SystemModule
       return new ProgramOptionsItem(_name, page.Item1);
     }
 
-    public void UpdateProgramOptions(ProgramOptionsItem item)
-    {
-      _sync();
-    }
+    public void UpdateProgramOptions(ProgramOptionsItem item) => _sync();
   }
 }

@@ -14,10 +14,7 @@ namespace TorteDex.SensorExplorer.Model.Windowing
   {
     private Theme _theme;
 
-    public WindowingSystem(Theme theme)
-    {
-      _theme = theme;
-    }
+    public WindowingSystem(Theme theme) => _theme = theme;
 
     public event EventHandler ThemeChanged;
 

@@ -15,7 +15,6 @@ namespace TorteDex.SensorExplorer.Views.Device
     void LoadAvailableDeviceTypes(IEnumerable<DeviceConnectType> deviceConnectTypes);
   }
 
-  // Asks for the device type, port and baud rate, and closes once it has asked to connect.
   public class DeviceConnectView : Form, IDeviceConnectView
   {
     public readonly ComboBox DeviceTypes = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" },

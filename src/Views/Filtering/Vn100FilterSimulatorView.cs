@@ -16,7 +16,6 @@ namespace TorteDex.SensorExplorer.Views.Filtering
     double CurrentSimulationProgress { set; }
   }
 
-  // Picks an input data set and its acceleration, magnetic and angular rate streams for the filter simulator.
   public class Vn100FilterSimulatorView : FlowLayoutPanel, IVn100FilterSimulatorView
   {
     public readonly ComboBox DataSets = Combo(), Acceleration = Combo(), Magnetic = Combo(), AngularRate = Combo();

@@ -79,7 +79,6 @@ namespace TorteDex.SensorExplorer.Views.ItemList
       set { OptionsButton.Visible = value; }
     }
 
-    // The item's device commands as a context menu.
     public ContextMenuStrip CommandMenu(ItemListItem item)
     {
       var menu = new ContextMenuStrip();

@@ -40,7 +40,6 @@ namespace TorteDex.SensorExplorer.Views.Menu
       Add(File, "Open Project...", () => OpenProject);
       Add(File, "Save Project", () => SaveProject);
       Add(File, "Save Project As...", () => SaveProjectAs);
-      Add(File, "Connect To Sensor...", () => ConnectToSensor);
       Add(File, "Exit", () => Exit);
       Add(Sensor, "Connect...", () => ConnectToSensor);
       Disconnect = Add(Sensor, "Disconnect", () => DisconnectFromSensor);

@@ -10,7 +10,6 @@ namespace TorteDex.SensorExplorer.Views.ProgramOptions
     ObservableCollection<ProgramOptionsItem> Items { get; }
   }
 
-  // A page for each options item; OK and Cancel close the dialog with that result.
   public class ProgramOptionsView : Form, IProgramOptionsView
   {
     public readonly TabControl Pages = new TabControl { Dock = DockStyle.Fill };

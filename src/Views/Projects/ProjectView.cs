@@ -31,10 +31,7 @@ namespace TorteDex.SensorExplorer.Views.Projects
 
   public class UserChangedSelectedDomainObjectEventArgs : EventArgs
   {
-    public UserChangedSelectedDomainObjectEventArgs(object selectedDomainObject)
-    {
-      SelectedDomainObject = selectedDomainObject;
-    }
+    public UserChangedSelectedDomainObjectEventArgs(object selectedDomainObject) => SelectedDomainObject = selectedDomainObject;
 
     public object SelectedDomainObject { get; }
   }
@@ -89,7 +86,6 @@ namespace TorteDex.SensorExplorer.Views.Projects
     public event EventHandler<DoubleValueEventArgs<Sensor, EventHandler>> RequestPerformSensorCommand;
     public event EventHandler<DoubleValueEventArgs<Sensor, int>> RequestNewPollingAgent;
 
-    // The context menu of a node whose Tag is the given element, or the element type id for a root node.
     public ContextMenuStrip MenuFor(object element)
     {
       var menu = new ContextMenuStrip();
@@ -138,24 +134,11 @@ namespace TorteDex.SensorExplorer.Views.Projects
       return menu;
     }
 
-    public static string NameOf(object element)
-    {
-      var sensor = element as Sensor;
-      var dataSet = element as IDataSet;
-      var graph = element as Graph;
-      var map = element as Map;
-      return sensor != null ? sensor.Name : dataSet != null ? dataSet.Name : graph != null ? graph.Name : map != null ? map.Name : element.ToString();
-    }
+    public static string NameOf(object element) => element is Sensor s ? s.Name : element is IDataSet d ? d.Name : element is Graph g ? g.Name : ((Map)element).Name;
 
-    private void Raise<T>(EventHandler<T> handler, T args)
-    {
-      handler?.Invoke(this, args);
-    }
+    private void Raise<T>(EventHandler<T> handler, T args) => handler?.Invoke(this, args);
 
-    private void Raise(EventHandler handler, EventArgs args)
-    {
-      handler?.Invoke(this, args);
-    }
+    private void Raise(EventHandler handler, EventArgs args) => handler?.Invoke(this, args);
 
     private void RefreshNodes(TreeNode root)
     {

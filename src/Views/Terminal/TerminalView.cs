@@ -92,7 +92,6 @@ namespace TorteDex.SensorExplorer.Views.Terminal
 
     private void StreamTextReceived(object sender, string text)
     {
-      if (Received.TextLength > 20000) Received.Text = Received.Text.Substring(10000);
       Received.AppendText(text);
     }
 
@@ -103,9 +102,6 @@ namespace TorteDex.SensorExplorer.Views.Terminal
       Line.Clear();
     }
 
-    private void Raise(EventHandler handler)
-    {
-      handler?.Invoke(this, EventArgs.Empty);
-    }
+    private void Raise(EventHandler handler) => handler?.Invoke(this, EventArgs.Empty);
   }
 }

@@ -45,23 +45,11 @@ namespace TorteDex.SensorExplorer.Model.Data.Export
       return new[] { (double)value };
     }
 
-    public string RetrieveExportedDataLogPreview(IDataSet dataSet, Dictionary<string, object> options, IProgram program, ISensorSystem sensorSystem)
-    {
-      EventHandler forward = (s, e) => DataSetIsCorreupt?.Invoke(this, e);
-      dataSet.DataSetIsCorreupt += forward;
-      try
-      {
-        return string.Join("\n", Lines(dataSet, dataSet.Samples.Take(PreviewLineCount)));
-      }
-      finally
-      {
-        dataSet.DataSetIsCorreupt -= forward;
-      }
-    }
+    // The preview reads only its first rows, so it leaves a corrupt data set to the export to report.
+    public string RetrieveExportedDataLogPreview(IDataSet dataSet, Dictionary<string, object> options, IProgram program, ISensorSystem sensorSystem) => string.Join("\n", Lines(dataSet, dataSet.Samples.Take(PreviewLineCount)));
 
     public void ExportDataLog(IDataSet dataSet, Dictionary<string, object> options, IProgram program, ISensorSystem sensorSystem, Action<double> progress)
     {
-      var samples = dataSet.Samples.ToList();
       StreamWriter writer;
       try
       {
@@ -72,16 +60,16 @@ namespace TorteDex.SensorExplorer.Model.Data.Export
         if (e is ArgumentException) throw;
         throw new ArgumentException(string.Format("Unable to write the file '{0}': {1}", options[FileNameOption], e.Message), e);
       }
+      // Reads the data set once, reporting progress only while samples remain, so that a corrupt end is reported last.
       using (writer)
       {
         var lineNumber = 0;
-        foreach (var line in Lines(dataSet, samples))
+        foreach (var line in Lines(dataSet, dataSet.Samples))
         {
           writer.WriteLine(line);
-          if (++lineNumber % 100 == 0) progress(100.0 * lineNumber / (samples.Count + 1));
+          if (++lineNumber % 100 == 0) progress(100.0 * lineNumber / (dataSet.SampleCount + 1));
         }
       }
-      progress(100);
     }
 
     private static IEnumerable<string> Lines(IDataSet dataSet, IEnumerable<DataSample> samples)
@@ -104,9 +92,6 @@ namespace TorteDex.SensorExplorer.Model.Data.Export
       }
     }
 
-    private static string Format(double value)
-    {
-      return value.ToString("R", CultureInfo.InvariantCulture);
-    }
+    private static string Format(double value) => value.ToString("R", CultureInfo.InvariantCulture);
   }
 }

@@ -62,10 +62,7 @@ namespace TorteDex.SensorExplorer.Views.Data.Export
       return new Dictionary<string, object> { { TabDelimitedDataExporter.FileNameOption, FileName.Text } };
     }
 
-    public bool AreAllOptionsValid()
-    {
-      return FileName.Text.Trim().Length > 0;
-    }
+    public bool AreAllOptionsValid() => FileName.Text.Trim().Length > 0;
   }
 
   public class TabularDataExportPreview : ListView
@@ -78,7 +75,6 @@ namespace TorteDex.SensorExplorer.Views.Data.Export
 
     public List<List<string>> ExportPreview
     {
-      get { return Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text).ToList()).ToList(); }
       set
       {
         Columns.Clear();
@@ -128,9 +124,10 @@ namespace TorteDex.SensorExplorer.Views.Data.Export
     public ObservableCollection<DataExportViewOption> ExportOptions { get; }
     public DataExportViewOption SelectedExportOption => (DataExportViewOption)Options.SelectedItem;
 
+    // Disables the controls rather than the form, which Mono would then not close.
     public void Disable()
     {
-      Enabled = false;
+      foreach (Control control in Controls) control.Enabled = false;
     }
   }
 }

@@ -27,9 +27,6 @@ namespace TorteDex.SensorExplorer.Views.Data.Logging
 
     public List<string> SensorList { get; }
 
-    public void ShowRecording(bool isRecording)
-    {
-      RecordStop.Text = isRecording ? "Stop" : "Record";
-    }
+    public void ShowRecording(bool isRecording) => RecordStop.Text = isRecording ? "Stop" : "Record";
   }
 }
