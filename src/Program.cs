@@ -151,51 +151,20 @@ namespace TorteDex.SensorExplorer
       Application.Run(new Program().MainWindow);
     }
 
-    public IEnumerable<IProgramOptionsProvider> ProgramOptions
+    public IEnumerable<IProgramOptionsProvider> ProgramOptions => new[]
     {
-      get
-      {
-        return new IProgramOptionsProvider[]
-        {
-          new ProgramOptionsProvider("General", () =>
-          {
-            var view = new GeneralProgramOptionsView();
-            return Tuple.Create((Control)view, (Action)new GeneralProgramOptionsController(view, this).SyncOptionsToProgramSystem);
-          }),
-          new ProgramOptionsProvider("Plotting", () =>
-          {
-            var view = new PlottingOptionsView();
-            var controller = new PlottingOptionsController(view, GraphingSystem);
-            return Tuple.Create((Control)view, (Action)(() =>
-            {
-              controller.SyncToPlottingSystem();
-              Settings.PlottingEngine = GraphingSystem.PlottingEngine;
-              Settings.Save();
-            }));
-          }),
-          new ProgramOptionsProvider("Windowing", () =>
-          {
-            var view = new WindowingOptionsView();
-            var controller = new WindowingOptionsController(view, WindowingSystem);
-            return Tuple.Create((Control)view, (Action)(() =>
-            {
-              controller.SyncOptionsToWindowingSystem();
-              Settings.Theme = WindowingSystem.Theme;
-              Settings.Save();
-            }));
-          })
-        };
-      }
-    }
+      OptionsPage("General", new GeneralProgramOptionsView(), v => new GeneralProgramOptionsController(v, this).SyncOptionsToProgramSystem),
+      OptionsPage("Plotting", new PlottingOptionsView(), v => new PlottingOptionsController(v, GraphingSystem).SyncToPlottingSystem),
+      OptionsPage("Windowing", new WindowingOptionsView(), v => new WindowingOptionsController(v, WindowingSystem).SyncOptionsToWindowingSystem)
+    };
+
+    private static IProgramOptionsProvider OptionsPage<T>(string name, T view, Func<T, Action> controller) where T : Control =>
+      new ProgramOptionsProvider(name, () => Tuple.Create((Control)view, controller(view)));
 
     public bool DisplaySensorConnectOnProgramStartup
     {
       get { return Settings.DisplaySensorConnectOnStartup; }
-      set
-      {
-        Settings.DisplaySensorConnectOnStartup = value;
-        Settings.Save();
-      }
+      set { Settings.DisplaySensorConnectOnStartup = value; }
     }
 
     protected virtual string AskForFile(FileDialog dialog)
@@ -227,7 +196,11 @@ namespace TorteDex.SensorExplorer
       using (var view = new ProgramOptionsView())
       {
         var controller = new ProgramOptionsController(view, this);
-        if (view.ShowDialog(MainWindow) == DialogResult.OK) controller.SyncOptionsToSystemModules();
+        if (view.ShowDialog(MainWindow) != DialogResult.OK) return;
+        controller.SyncOptionsToSystemModules();
+        Settings.PlottingEngine = GraphingSystem.PlottingEngine;
+        Settings.Theme = WindowingSystem.Theme;
+        Settings.Save();
       }
     }
 

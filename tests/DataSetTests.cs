@@ -16,8 +16,8 @@ namespace TorteDex.SensorExplorer.Tests
     {
       p.NextFile = Path.GetTempFileName();
       File.WriteAllText(p.NextFile, text);
-      TestProgram.Click(p.MainWindow.ProjectView.MenuFor(Common.DataSetTypeId), "Import Data Log");
-      return p.ElementRepo.RetrieveElementList(Common.DataSetTypeId).Cast<IDataSet>().Last();
+      p.Tree(Common.DataSetTypeId, "Import Data Log");
+      return p.Sets.Last();
     }
 
     public const string Log = "Time\tAttitude.Yaw\tAttitude.Pitch\tAttitude.Roll\tGps.Latitude\tGps.Longitude\tGps.Altitude\tSpeed\n0\t1.5\t-2\t3\t45\t-122.5\t10\t0.25\n0.05\t\t\t\t45.001\t-122.501\t11\t0.5\n";
@@ -39,7 +39,7 @@ namespace TorteDex.SensorExplorer.Tests
           v.Export.PerformClick();
         }
       });
-      TestProgram.Click(p.MainWindow.ProjectView.MenuFor(dataSet), "Export");
+      p.Tree(dataSet, "Export");
     }
 
     [Fact]
@@ -93,8 +93,8 @@ namespace TorteDex.SensorExplorer.Tests
         foreach (var answer in new[] { DialogResult.No, DialogResult.Yes })
         {
           p.AnswerMessageBox(answer);
-          TestProgram.Click(p.MainWindow.ProjectView.MenuFor(dataSet), "Delete");
-          Assert.Equal(answer == DialogResult.No, p.ElementRepo.RetrieveElementList(Common.DataSetTypeId).Contains(dataSet));
+          p.Tree(dataSet, "Delete");
+          Assert.Equal(answer == DialogResult.No, p.Sets.Contains(dataSet));
         }
         Assert.Equal("Delete DataSet Confirmation", p.Captions[1]);
       }

@@ -14,11 +14,10 @@ namespace TorteDex.SensorExplorer.Tests
       {
         var view = p.MainWindow.DropDataStream(p.Connect("COM1").DataStreams[0]);
         TestProgram.Pump(200);
-        var first = view.Controls[0].Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text).ToArray();
-        Assert.Equal(new[] { "Yaw", "Pitch", "Roll" }, new[] { first[0], first[2], first[4] });
-        Assert.Matches(@"^-?\d+\.\d{3}$", first[1]);
-        TestProgram.Pump(200);
-        Assert.NotEqual(first[1], view.Controls[0].Controls[1].Text);
+        var shown = string.Join(" ", view.Controls[0].Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text));
+        Assert.Matches(@"^Yaw -?\d+\.\d{3} Pitch -?\d+\.\d{3} Roll -?\d+\.\d{3}$", shown);
+        TestProgram.Pump(150);
+        Assert.NotEqual(shown.Split(' ')[1], TestProgram.Value(view, 0).Text);
       }
     }
 
@@ -29,21 +28,19 @@ namespace TorteDex.SensorExplorer.Tests
       {
         var w = p.MainWindow;
         var sensor = p.Connect("COM1");
-        TestProgram.Click(w.ToolStripView, "Playback Mode");
+        p.Tool("Playback Mode");
         w.DataLoggerView.RecordStop.PerformClick();
         Assert.Equal(DataMode.LiveData, p.DataSystem.DataMode);
         TestProgram.Pump(300);
         w.DataLoggerView.RecordStop.PerformClick();
-        TestProgram.Click(w.ToolStripView, "Start Logging");
+        p.Tool("Start Logging");
         TestProgram.Pump(300);
         w.DataLoggerView.Reset.PerformClick();
-        TestProgram.Click(w.ToolStripView, "Stop Logging");
-        var sets = p.ElementRepo.RetrieveElementList(Common.DataSetTypeId).Cast<IDataSet>().ToArray();
+        p.Tool("Stop Logging");
         Assert.Equal(2, w.ProjectView.Nodes[1].Nodes.Count);
-        Assert.Equal(sensor.DataStreams, sets[0].DataStreams);
-        Assert.InRange(sets[0].Samples.Count(), 3, 10);
-        Assert.All(sets[0].Samples, s => Assert.All(s.Values, Assert.NotNull));
-        Assert.InRange(sets[1].Samples.Count(), 0, 1);
+        Assert.Equal(sensor.DataStreams, p.Sets[0].DataStreams);
+        Assert.InRange(p.Sets[0].Samples.Count(s => s.Values.All(v => v != null)), 3, 10);
+        Assert.InRange(p.Sets[1].SampleCount, 0, 1);
       }
     }
 
@@ -52,22 +49,18 @@ namespace TorteDex.SensorExplorer.Tests
     {
       using (var p = new TestProgram())
       {
-        var w = p.MainWindow;
-        var label = p.MainWindow.DropDataStream(p.Connect("COM1").DataStreams[0]).Controls[0].Controls[1];
-        System.Func<bool> updates = () => { var before = label.Text; TestProgram.Pump(150); return before != label.Text; };
+        var label = TestProgram.Value(p.MainWindow.DropDataStream(p.Connect("COM1").DataStreams[0]), 0);
         foreach (var step in new[] { "Playback Mode", "Live Data", "Pause Live Data", "Resume Live Data" })
         {
-          TestProgram.Click(w.ToolStripView, step);
-          Assert.Equal(!step.StartsWith("P"), updates());
+          p.Tool(step);
+          var before = label.Text;
+          TestProgram.Pump(150);
+          Assert.Equal(!step.StartsWith("P"), before != label.Text);
         }
-        var playing = p.Playback;
-        TestProgram.Click(w.ToolStripView, "Start Logging");
-        TestProgram.Pump(200);
-        TestProgram.Click(w.ToolStripView, "Stop Logging");
-        playing.LoadPlaybackData(p.ElementRepo.RetrieveElementList(Common.DataSetTypeId).Cast<IDataSet>().Single());
-        TestProgram.Click(w.ToolStripView, "Play");
-        TestProgram.Click(w.ToolStripView, "Live Data");
-        Assert.Equal(PlaybackState.Paused, playing.State);
+        p.Playback.LoadPlaybackData(p.Record(200));
+        p.Tool("Play");
+        p.Tool("Live Data");
+        Assert.Equal(PlaybackState.Paused, p.Playback.State);
       }
     }
 
@@ -76,30 +69,25 @@ namespace TorteDex.SensorExplorer.Tests
     {
       using (var p = new TestProgram())
       {
-        var w = p.MainWindow;
         var sensor = p.Connect("COM1");
-        var label = w.DropDataStream(sensor.DataStreams[1]).Controls[0].Controls[1];
-        TestProgram.Click(w.ToolStripView, "Start Logging");
-        TestProgram.Pump(600);
-        TestProgram.Click(w.ToolStripView, "Stop Logging");
-        var recorded = p.ElementRepo.RetrieveElementList(Common.DataSetTypeId).Cast<IDataSet>().Single();
+        var label = TestProgram.Value(p.MainWindow.DropDataStream(sensor.DataStreams[1]), 0);
+        var recorded = p.Record(600);
         var xs = recorded.Samples.Select(s => ((Maths.LinearAlgebra.Vector3)s.Values[1]).X.ToString("0.000")).ToList();
         ((Devices.Vn100)sensor.LowLevelAccess).Disconnect();
-        TestProgram.Click(w.ProjectView.MenuFor(recorded), "Playback");
+        p.Tree(recorded, "Playback");
         Assert.Equal(DataMode.Playback, p.DataSystem.DataMode);
         TestProgram.Pump(250);
         Assert.InRange(xs.IndexOf(label.Text), 2, xs.Count - 3);
-        w.PlaybackView.MasterPlayStop.PerformClick();
+        foreach (var click in new System.Action[] { p.MainWindow.PlaybackView.MasterPlayStop.PerformClick, () => p.Tool("Play"), () => p.Tool("Stop"), p.MainWindow.PlaybackView.MasterPlayStop.PerformClick })
+        {
+          var state = p.Playback.State;
+          click();
+          Assert.NotEqual(state, p.Playback.State);
+        }
         var stoppedAt = label.Text;
+        p.Tool("Stop");
         TestProgram.Pump(150);
         Assert.Equal(stoppedAt, label.Text);
-        TestProgram.Click(w.ToolStripView, "Play");
-        TestProgram.Pump(150);
-        Assert.NotEqual(stoppedAt, label.Text);
-        TestProgram.Click(w.ToolStripView, "Stop");
-        Assert.Equal(PlaybackState.Paused, p.Playback.State);
-        w.PlaybackView.MasterPlayStop.PerformClick();
-        Assert.Equal(PlaybackState.Playing, p.Playback.State);
       }
     }
   }

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using TorteDex.SensorExplorer.Model;
+using TorteDex.SensorExplorer.Model.Data;
+using TorteDex.SensorExplorer.Views.Data.Raw;
 using TorteDex.SensorExplorer.Views.Device;
 using Xunit;
 
@@ -31,6 +33,18 @@ namespace TorteDex.SensorExplorer.Tests
     }
 
     public IEnumerable<Sensor> Sensors => ElementRepo.RetrieveElementList(Common.SensorTypeId).Cast<Sensor>();
+    public IDataSet[] Sets => ElementRepo.RetrieveElementList(Common.DataSetTypeId).Cast<IDataSet>().ToArray();
+    public void Tree(object element, string item) => Click(MainWindow.ProjectView.MenuFor(element), item);
+    public void Tool(string item) => Click(MainWindow.ToolStripView, item);
+    public static Control Value(VectorView view, int index) => view.Controls[0].Controls[2 * index + 1];
+
+    public IDataSet Record(int milliseconds)
+    {
+      Tool("Start Logging");
+      Pump(milliseconds);
+      Tool("Stop Logging");
+      return Sets.Last();
+    }
 
     // Answers the next form of type T that opens (a message box when T is Form) with the given action.
     public static void WhenShown<T>(Action<T> answer) where T : Form

@@ -36,12 +36,7 @@ namespace TorteDex.SensorExplorer.Model.Data
       var path = _askForFile();
       if (path == null) return;
       var lines = File.ReadAllLines(path);
-      var header = lines.Length > 0 ? lines[0].Split('\t') : new string[0];
-      if (header.FirstOrDefault() != "Time")
-      {
-        _log.AppendLog(LogLevel.Error, "Import", path + " is not a data log.");
-        return;
-      }
+      var header = lines[0].Split('\t');
       var streams = new List<DataStream>();
       for (var column = 1; column < header.Length;)
       {

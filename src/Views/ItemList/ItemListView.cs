@@ -32,7 +32,7 @@ namespace TorteDex.SensorExplorer.Views.ItemList
   public class ItemListView : UserControl, IItemListView
   {
     public readonly ListView List = new ListView { Dock = DockStyle.Fill, View = View.List, HideSelection = false, SmallImageList = new ImageList() };
-    public readonly Button AddButton = new Button { Text = "Add", AutoSize = true }, RemoveButton = new Button { Text = "Remove", AutoSize = true }, OptionsButton = new Button { Text = "Options", AutoSize = true, Visible = false };
+    public readonly Button AddButton = new Button { Text = "Add", AutoSize = true }, RemoveButton = new Button { Text = "Remove", AutoSize = true };
     private bool _syncing;
 
     public ItemListView(string title)
@@ -41,7 +41,7 @@ namespace TorteDex.SensorExplorer.Views.ItemList
       SelectedItems = new ObservableCollection<ItemListItem>();
       Controls.Add(List);
       var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
-      bar.Controls.AddRange(new Control[] { new Label { Text = title, AutoSize = true }, AddButton, RemoveButton, OptionsButton });
+      bar.Controls.AddRange(new Control[] { new Label { Text = title, AutoSize = true }, AddButton, RemoveButton });
       Controls.Add(bar);
       AddButton.Click += (s, e) => RequestAddItem?.Invoke(this, e);
       RemoveButton.Click += (s, e) => RequestRemoveItem?.Invoke(this, e);
@@ -73,11 +73,7 @@ namespace TorteDex.SensorExplorer.Views.ItemList
     public ObservableCollection<ItemListItem> SelectedItems { get; }
     public bool CanDragDrop { get; set; }
 
-    public bool IsViewOptionsEnabled
-    {
-      get { return OptionsButton.Visible; }
-      set { OptionsButton.Visible = value; }
-    }
+    public bool IsViewOptionsEnabled { get; set; }
 
     public ContextMenuStrip CommandMenu(ItemListItem item)
     {

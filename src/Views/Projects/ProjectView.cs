@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using TorteDex.SensorExplorer.Model;
@@ -7,6 +6,7 @@ using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Model.Extensions;
 using TorteDex.SensorExplorer.Model.Graphing;
 using TorteDex.SensorExplorer.Model.Mapping;
+using Act = TorteDex.SensorExplorer.Views.Projects.RequestAction;
 
 namespace TorteDex.SensorExplorer.Views.Projects
 {
@@ -64,11 +64,7 @@ namespace TorteDex.SensorExplorer.Views.Projects
         root.Tag = id;
         _elementRepo.RegisterElementListChangedListener(id, (s, e) => RefreshNodes(root));
       }
-      AfterSelect += (s, e) =>
-      {
-        if (UserChangedSelectedDomainObject != null)
-          UserChangedSelectedDomainObject(this, new UserChangedSelectedDomainObjectEventArgs(e.Node.Tag is string ? null : e.Node.Tag));
-      };
+      AfterSelect += (s, e) => UserChangedSelectedDomainObject?.Invoke(this, new UserChangedSelectedDomainObjectEventArgs(e.Node.Tag is string ? null : e.Node.Tag));
       NodeMouseClick += (s, e) =>
       {
         if (e.Button != MouseButtons.Right) return;
@@ -89,56 +85,48 @@ namespace TorteDex.SensorExplorer.Views.Projects
     public ContextMenuStrip MenuFor(object element)
     {
       var menu = new ContextMenuStrip();
-      Action<string, Action> add = (text, action) => menu.Items.Add(text, null, (s, e) => action());
-      Action<string, RequestAction, object> request = (text, type, args) => add(text, () => Raise(RequestAction, new RequestActionEventArgs(type, args)));
-      var sensor = element as Sensor;
-      var dataSet = element as IDataSet;
+      Action<string, EventHandler> add = (text, handler) => menu.Items.Add(text, null, (s, e) => handler?.Invoke(this, e));
+      Action<string, Act, object> request = (text, type, args) => add(text, (s, e) => RequestAction?.Invoke(this, new RequestActionEventArgs(type, args)));
       if (Common.SensorTypeId.Equals(element))
       {
-        add("Add Sensor", () => Raise(RequestAddSensor, EventArgs.Empty));
-        add("New Derived Data Stream", () => Raise(RequestNewDerivedDataStream, EventArgs.Empty));
+        add("Add Sensor", RequestAddSensor);
+        add("New Derived Data Stream", RequestNewDerivedDataStream);
       }
-      else if (Common.DataSetTypeId.Equals(element)) add("Import Data Log", () => Raise(RequestImportDataLog, EventArgs.Empty));
-      else if (Common.GraphTypeId.Equals(element)) add("Add Graph", () => Raise(RequestAddGraph, EventArgs.Empty));
-      else if (Common.MapTypeId.Equals(element)) add("New Map", () => Raise(RequestNewMap, EventArgs.Empty));
-      else if (sensor != null)
+      else if (Common.DataSetTypeId.Equals(element)) add("Import Data Log", RequestImportDataLog);
+      else if (Common.GraphTypeId.Equals(element)) add("Add Graph", RequestAddGraph);
+      else if (Common.MapTypeId.Equals(element)) add("New Map", RequestNewMap);
+      else if (element is Sensor sensor)
       {
         var package = _elementRepo.RetrieveElementList(Common.DevicePackageTypeId).Cast<ISensorPackageV1>().First(p => p.CanHandleThisSensor(sensor));
         foreach (var command in package.GetCommonCommandsForDevice(sensor))
-        {
-          var handler = command.Value;
-          add(command.Key, () => Raise(RequestPerformSensorCommand, new DoubleValueEventArgs<Sensor, EventHandler>(sensor, handler)));
-        }
-        add("Disconnect", () => Raise(RequestDisconnectSensor, new SingleValueEventArgs<Sensor>(sensor)));
+          add(command.Key, (s, e) => RequestPerformSensorCommand?.Invoke(this, new DoubleValueEventArgs<Sensor, EventHandler>(sensor, command.Value)));
+        add("Disconnect", (s, e) => RequestDisconnectSensor?.Invoke(this, new SingleValueEventArgs<Sensor>(sensor)));
         foreach (var rate in new[] { 1, 10, 50 })
-          add("New Polling Agent (" + rate + " Hz)", () => Raise(RequestNewPollingAgent, new DoubleValueEventArgs<Sensor, int>(sensor, rate)));
-        add("Place As Camera In New Map", () => Raise(RequestPlaceAsCameraInNewMap, new SingleValueEventArgs<Sensor>(sensor)));
-        request("Place Sensor As Object In New Map", Projects.RequestAction.PlaceSensorAsObjectInNewMap, sensor);
-        request("Place Sensor As Camera In New Panoramic View", Projects.RequestAction.PlaceSensorAsCameraInNewPanoramicView, sensor);
-        request("Perform HSI", Projects.RequestAction.PerformHsi, sensor);
-        request("Perform 3D HSI (New)", Projects.RequestAction.Perform3dMagnetometerHardIronCorrectionNew, sensor);
-        request("Perform 2D HSI", Projects.RequestAction.Perform2dMagnetometerHardSoftIronCorrection, sensor);
-        request("Write HSI Coefficients", Projects.RequestAction.WriteHsiCoefficientsToSensor, sensor);
+          add("New Polling Agent (" + rate + " Hz)", (s, e) => RequestNewPollingAgent?.Invoke(this, new DoubleValueEventArgs<Sensor, int>(sensor, rate)));
+        add("Place As Camera In New Map", (s, e) => RequestPlaceAsCameraInNewMap?.Invoke(this, new SingleValueEventArgs<Sensor>(sensor)));
+        request("Place Sensor As Object In New Map", Act.PlaceSensorAsObjectInNewMap, sensor);
+        request("Place Sensor As Camera In New Panoramic View", Act.PlaceSensorAsCameraInNewPanoramicView, sensor);
+        request("Perform HSI", Act.PerformHsi, sensor);
+        request("Perform 3D HSI (New)", Act.Perform3dMagnetometerHardIronCorrectionNew, sensor);
+        request("Perform 2D HSI", Act.Perform2dMagnetometerHardSoftIronCorrection, sensor);
+        request("Write HSI Coefficients", Act.WriteHsiCoefficientsToSensor, sensor);
       }
-      else if (dataSet != null)
+      else if (element is IDataSet dataSet)
       {
-        add("Playback", () => Raise(RequestPlaybackDataSet, new SingleValueEventArgs<IDataSet>(dataSet)));
-        add("Export", () => Raise(RequestExportDataSet, new SingleValueEventArgs<IDataSet>(dataSet)));
-        add("Delete", () => Raise(RequestDeleteDataSet, new SingleValueEventArgs<IDataSet>(dataSet)));
-        request("INS Development Graphs", Projects.RequestAction.InsDevelopmentGraphs, dataSet.DataStreams);
-        request("View Path On Earth", Projects.RequestAction.LocationView, dataSet);
-        request("Playback Path On Earth", Projects.RequestAction.PlaybackLocationView, dataSet);
-        request("Playback Path For Samsung", Projects.RequestAction.PlaybackLocationViewForSamsung, dataSet);
+        var args = new SingleValueEventArgs<IDataSet>(dataSet);
+        add("Playback", (s, e) => RequestPlaybackDataSet?.Invoke(this, args));
+        add("Export", (s, e) => RequestExportDataSet?.Invoke(this, args));
+        add("Delete", (s, e) => RequestDeleteDataSet?.Invoke(this, args));
+        request("INS Development Graphs", Act.InsDevelopmentGraphs, dataSet.DataStreams);
+        request("View Path On Earth", Act.LocationView, dataSet);
+        request("Playback Path On Earth", Act.PlaybackLocationView, dataSet);
+        request("Playback Path For Samsung", Act.PlaybackLocationViewForSamsung, dataSet);
       }
-      else if (element is Graph) add("Remove Graph", () => Raise(RequestRemoveGraph, new SingleValueEventArgs<Graph>((Graph)element)));
+      else if (element is Graph graph) add("Remove Graph", (s, e) => RequestRemoveGraph?.Invoke(this, new SingleValueEventArgs<Graph>(graph)));
       return menu;
     }
 
     public static string NameOf(object element) => element is Sensor s ? s.Name : element is IDataSet d ? d.Name : element is Graph g ? g.Name : ((Map)element).Name;
-
-    private void Raise<T>(EventHandler<T> handler, T args) => handler?.Invoke(this, args);
-
-    private void Raise(EventHandler handler, EventArgs args) => handler?.Invoke(this, args);
 
     private void RefreshNodes(TreeNode root)
     {

@@ -40,8 +40,6 @@ namespace TorteDex.SensorExplorer.Views.ToolStrips
       RequestStopDataLogging, RequestStopDataPlayback, RequestPauseLiveData, RequestResumeLiveData;
     public event EventHandler<SingleValueEventArgs<DataMode>> RequestChangeDataMode;
 
-    public ToolStripItem this[string text] => Items[text];
-
     private void Add(string text, Func<EventHandler> handler)
     {
       Items.Add(new ToolStripButton(text, null, (s, e) => { var h = handler(); h?.Invoke(this, e); }, text));

@@ -44,14 +44,8 @@ namespace TorteDex.SensorExplorer.Views.Data.Export
 
     public FileNameOptionsView()
     {
-      var browse = new Button { Text = "Browse..." };
-      Controls.AddRange(new Control[] { new Label { Text = "File", AutoSize = true }, FileName, browse });
+      Controls.AddRange(new Control[] { new Label { Text = "File", AutoSize = true }, FileName });
       FileName.TextChanged += (s, e) => OptionsChanged?.Invoke(this, e);
-      browse.Click += (s, e) =>
-      {
-        using (var dialog = new SaveFileDialog { Filter = "Tab-delimited text (*.txt)|*.txt" })
-          if (dialog.ShowDialog() == DialogResult.OK) FileName.Text = dialog.FileName;
-      };
       Height = 35;
     }
 

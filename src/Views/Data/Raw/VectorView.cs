@@ -33,8 +33,6 @@ namespace TorteDex.SensorExplorer.Views.Data.Raw
       }
     }
 
-    public string[] DisplayedText => System.Array.ConvertAll(_values, l => l.Text);
-
     public void InitializeView(int componentCount, params string[] labels)
     {
       _values = new Label[componentCount];
