@@ -1,8 +1,3 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Model.Graphics;
 using TorteDex.SensorExplorer.Model.ProgramSystem;
 using TorteDex.SensorExplorer.Model.Windowing;

@@ -1,17 +1,9 @@
-using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
-using System.Globalization;
-using System.IO;
-using System.Linq;
 using System.Security;
 using System.Threading;
-using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using SensorExplorer.Controllers.Playback;
-using TorteDex.Devices;
-using TorteDex.Maths.LinearAlgebra;
 using TorteDex.Maths.Navigation;
 using TorteDex.SensorExplorer.Controllers;
 using TorteDex.SensorExplorer.Controllers.Data;
@@ -25,14 +17,7 @@ using TorteDex.SensorExplorer.Controllers.SensorList;
 using TorteDex.SensorExplorer.Controllers.Terminal;
 using TorteDex.SensorExplorer.Controllers.ToolStrips;
 using TorteDex.SensorExplorer.Controllers.Windowing;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.Data.Export;
-using TorteDex.SensorExplorer.Model.DeviceConnect;
-using TorteDex.SensorExplorer.Model.Extensions;
 using TorteDex.SensorExplorer.Model.Graphics;
-using TorteDex.SensorExplorer.Model.Graphing;
-using TorteDex.SensorExplorer.Model.Logging;
 using TorteDex.SensorExplorer.Model.Mapping;
 using TorteDex.SensorExplorer.Model.ProgramSystem;
 using TorteDex.SensorExplorer.Model.ProgramSystems;
@@ -212,7 +197,14 @@ namespace TorteDex.SensorExplorer
       if (path != null) ProjectSystem.OpenProject(path);
     }
 
-    public void ShowHelpContents() => Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
+    public void ShowHelpContents() => Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
+
+    // Mono's shell execute does not reach the desktop's opener, so elsewhere than Windows it is run directly.
+    private static void Open(string path)
+    {
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT) Process.Start(path);
+      else Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+    }
 
     public void DisplayAboutBox() => AlertUser("TorteDex Sensor Explorer\r\nVersion " + typeof(Program).Assembly.GetName().Version, "About Sensor Explorer");
 
@@ -273,7 +265,7 @@ namespace TorteDex.SensorExplorer
       var path = Path.Combine(Path.GetTempPath(), dataSet.Name + ".kml");
       File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document><name>" + SecurityElement.Escape(dataSet.Name) + "</name>" + body + "</Document></kml>");
       LoggingSystem.AppendLog(LogLevel.Info, "Earth", "Path of '" + dataSet.Name + "' written to " + path);
-      Process.Start(path);
+      Open(path);
     }
 
     public void PerformHardSoftIronCalibration(Sensor sensor) => CalibrateHardSoftIron(sensor, 3);

@@ -1,8 +1,6 @@
 // Stand-in for the TorteDex.Communication library (outside code): a text stream interface and a serial port
 // on a real System.IO.Ports.SerialPort, polled on the UI thread.
-using System;
 using System.IO.Ports;
-using System.Windows.Forms;
 
 namespace TorteDex.Communication
 {

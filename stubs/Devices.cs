@@ -1,11 +1,6 @@
 // Stand-in for the TorteDex.Devices library and the VN-100 sensor board (a device, not rebuilt): a simulated
 // board that keeps turning and reports attitude, magnetic field, acceleration and angular rate at 20 Hz.
-using System;
-using System.Globalization;
-using System.Windows.Forms;
 using TorteDex.Communication;
-using TorteDex.Maths.Kinematics;
-using TorteDex.Maths.LinearAlgebra;
 
 namespace TorteDex.Devices
 {

@@ -1,6 +1,5 @@
 // Stand-in for the Krypton toolkit's message box (ComponentFactory.Krypton.Toolkit, outside code): hands on to
 // System.Windows.Forms.MessageBox.
-using System.Windows.Forms;
 
 namespace ComponentFactory.Krypton.Toolkit
 {

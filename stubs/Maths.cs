@@ -1,7 +1,4 @@
 // Stand-in for the TorteDex.Maths library (outside code): the vector, attitude and location types the program uses.
-using System;
-using System.Linq;
-using TorteDex.Maths.LinearAlgebra;
 
 namespace TorteDex.Maths.LinearAlgebra
 {

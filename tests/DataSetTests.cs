@@ -1,12 +1,7 @@
 using System.IO;
-using System.Linq;
-using System.Windows.Forms;
 using TorteDex.Maths.Kinematics;
 using TorteDex.Maths.Navigation;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Views.Data.Export;
-using Xunit;
 
 namespace TorteDex.SensorExplorer.Tests
 {

@@ -1,7 +1,3 @@
-using System.Linq;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
-using Xunit;
 
 namespace TorteDex.SensorExplorer.Tests
 {

@@ -1,9 +1,5 @@
-using System.Linq;
-using System.Windows.Forms;
 using TorteDex.Devices;
-using TorteDex.SensorExplorer.Model;
 using TorteDex.SensorExplorer.Views.Device;
-using Xunit;
 
 namespace TorteDex.SensorExplorer.Tests
 {
@@ -39,9 +35,9 @@ namespace TorteDex.SensorExplorer.Tests
         Assert.Equal("COM1 COM2 COM3", string.Join(" ", p.Sensors.Select(s => Device(s).SerialPortName)));
         Assert.Equal("VN-100 on COM1 | VN-100", w.SensorList.List.Items[0].Text);
         Assert.Equal(3, w.ProjectView.Nodes[0].Nodes.Count);
-        Assert.Equal("Yaw Pitch Roll,Magnetic,Acceleration,Angular Rate", string.Join(",", w.DataStreamList.List.Items.Cast<ListViewItem>().Take(4).Select(i => i.Text)));
-        Assert.Equal(12, w.DataStreamList.List.Items.Count);
-        Assert.Contains("Connected to VN-100 on COM1", w.LogView.Items[0].SubItems[3].Text);
+        Assert.Equal("Yaw Pitch Roll,Magnetic,Acceleration,Angular Rate", string.Join(",", w.DataStreamList.List.Items.Cast<ListViewItem>().Skip(8).Select(i => i.Text)));
+        var log = string.Join(" ", w.LogView.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text));
+        Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d Info Sensors Connected to VN-100 on COM1 \(VN-100\)\.$", log);
       }
     }
 
@@ -125,17 +121,6 @@ namespace TorteDex.SensorExplorer.Tests
         TestProgram.Click(w.ToolStripView, "Tare All Sensors");
         Assert.Equal("All sensors tared", w.StatusBar.Message.Text);
         Assert.True(Tared(sensors[0]));
-      }
-    }
-
-    [Fact]
-    public void LogPanelShowsTimeLevelSystemAndMessage()
-    {
-      using (var p = new TestProgram())
-      {
-        p.LoggingSystem.AppendLog(Model.Logging.LogLevel.Warning, "Import", "A line could not be read.");
-        var row = p.MainWindow.LogView.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text);
-        Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d Warning Import A line could not be read.$", string.Join(" ", row));
       }
     }
   }

@@ -1,13 +1,7 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Views.Data.Raw;
 using TorteDex.SensorExplorer.Views.Device;
-using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -54,7 +48,7 @@ namespace TorteDex.SensorExplorer.Tests
       var seen = 0;
       timer.Tick += (s, e) =>
       {
-        var form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && !(f is MainWindow) && (typeof(T) != typeof(Form) || f.GetType().Name == "MessageBoxForm"));
+        var form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && !(f is MainWindow) && (f.GetType() == typeof(T) || f.GetType().Name == "MessageBoxForm"));
         if (form == null || seen++ < 2) return;
         timer.Dispose();
         form.BeginInvoke(new Action(() => answer(form)));

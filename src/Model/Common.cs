@@ -1,11 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
-using System.Drawing;
-using System.Linq;
-using TorteDex.SensorExplorer.Model.Data;
 
 namespace TorteDex.SensorExplorer.Model
 {

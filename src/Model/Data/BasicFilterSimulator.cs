@@ -1,8 +1,4 @@
-using System;
-using System.Linq;
 using System.Threading;
-using TorteDex.Maths.Kinematics;
-using TorteDex.Maths.LinearAlgebra;
 
 namespace TorteDex.SensorExplorer.Model.Data
 {

@@ -1,13 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using TorteDex.Maths.Kinematics;
-using TorteDex.Maths.LinearAlgebra;
 using TorteDex.Maths.Navigation;
-using TorteDex.SensorExplorer.Model.Data.Export;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Model.Data
 {

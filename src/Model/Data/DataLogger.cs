@@ -1,7 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Linq;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Model.Data
 {

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 
 namespace TorteDex.SensorExplorer.Model.Data
 {

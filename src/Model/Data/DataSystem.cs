@@ -1,8 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Model.Data
 {

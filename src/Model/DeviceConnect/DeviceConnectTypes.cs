@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using TorteDex.SensorExplorer.Model.Extensions;
 
 namespace TorteDex.SensorExplorer.Model.DeviceConnect
 {

@@ -1,10 +1,3 @@
-using System;
-using System.Collections.Generic;
-using TorteDex.Devices;
-using TorteDex.Maths.Kinematics;
-using TorteDex.Maths.LinearAlgebra;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.DeviceConnect;
 
 namespace TorteDex.SensorExplorer.Model.Extensions
 {

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 
 namespace TorteDex.SensorExplorer.Model.Graphics
 {

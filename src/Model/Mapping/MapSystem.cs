@@ -1,5 +1,3 @@
-using System;
-using System.Collections.ObjectModel;
 
 namespace TorteDex.SensorExplorer.Model.Mapping
 {

@@ -1,8 +1,3 @@
-using System.Collections.Generic;
-using System.Windows.Forms;
-using TorteDex.Devices;
-using TorteDex.Maths.Kinematics;
-using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Model.SystemModule;
 
 namespace TorteDex.SensorExplorer.Model.ProgramSystem

@@ -1,6 +1,3 @@
-using System.Collections.ObjectModel;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.Graphing;
 
 namespace TorteDex.SensorExplorer.Model.Graphing
 {

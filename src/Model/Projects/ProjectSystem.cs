@@ -1,10 +1,4 @@
-using System;
-using System.ComponentModel;
-using System.IO;
-using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Model.Projects
 {

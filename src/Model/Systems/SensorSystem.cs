@@ -1,9 +1,3 @@
-using System.ComponentModel;
-using System.Linq;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.DeviceConnect;
-using TorteDex.SensorExplorer.Model.Extensions;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Model.Systems
 {

@@ -1,10 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.IO.Ports;
-using System.Linq;
-using System.Windows.Forms;
-using TorteDex.Devices;
-using TorteDex.SensorExplorer.Model.DeviceConnect;
 
 namespace TorteDex.SensorExplorer.Views.Device
 {

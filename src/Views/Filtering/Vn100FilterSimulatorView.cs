@@ -1,8 +1,3 @@
-using System;
-using System.Linq;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
 
 namespace TorteDex.SensorExplorer.Views.Filtering
 {

@@ -1,11 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Drawing;
-using System.Linq;
-using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
-using TorteDex.Devices;
 
 namespace TorteDex.SensorExplorer.Views.ItemList
 {

@@ -1,6 +1,3 @@
-using System;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model.Logging;
 
 namespace TorteDex.SensorExplorer.Views.Logging
 {

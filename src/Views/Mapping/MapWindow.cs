@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Windows.Forms;
 using TorteDex.SensorExplorer.Model.Mapping;
 
 namespace TorteDex.SensorExplorer.Views.Mapping

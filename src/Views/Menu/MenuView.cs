@@ -1,5 +1,3 @@
-using System;
-using System.Windows.Forms;
 using TorteDex.SensorExplorer.Model.Graphics;
 
 namespace TorteDex.SensorExplorer.Views.Menu

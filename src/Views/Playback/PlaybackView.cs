@@ -1,5 +1,3 @@
-using System;
-using System.Windows.Forms;
 
 namespace TorteDex.SensorExplorer.Views.Playback
 {

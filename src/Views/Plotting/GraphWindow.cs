@@ -1,9 +1,3 @@
-using System;
-using System.Linq;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.Data.Export;
-using TorteDex.SensorExplorer.Model.Graphing;
 using ZedGraph;
 
 namespace TorteDex.SensorExplorer.Views.Plotting

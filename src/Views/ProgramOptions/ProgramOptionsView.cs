@@ -1,6 +1,3 @@
-using System;
-using System.Collections.ObjectModel;
-using System.Windows.Forms;
 using TorteDex.SensorExplorer.Model.SystemModule;
 
 namespace TorteDex.SensorExplorer.Views.ProgramOptions

@@ -1,10 +1,3 @@
-using System;
-using System.Linq;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model;
-using TorteDex.SensorExplorer.Model.Data;
-using TorteDex.SensorExplorer.Model.Extensions;
-using TorteDex.SensorExplorer.Model.Graphing;
 using TorteDex.SensorExplorer.Model.Mapping;
 using Act = TorteDex.SensorExplorer.Views.Projects.RequestAction;
 

@@ -1,9 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Forms;
 using TorteDex.Communication;
-using TorteDex.SensorExplorer.Model;
 
 namespace TorteDex.SensorExplorer.Views.Terminal
 {

@@ -1,10 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using TorteDex.Maths.Kinematics;
-using TorteDex.Maths.LinearAlgebra;
 using TorteDex.Maths.Navigation;
 using TorteDex.SensorExplorer.Model.ProgramSystem;
 using TorteDex.SensorExplorer.Model.Systems;

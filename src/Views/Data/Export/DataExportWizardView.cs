@@ -1,10 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.ComponentModel;
-using System.Linq;
-using System.Windows.Forms;
-using TorteDex.SensorExplorer.Model.Data.Export;
 
 namespace TorteDex.SensorExplorer.Views.Data.Export
 {

@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-using TorteDex.Maths.LinearAlgebra;
 
 namespace TorteDex.SensorExplorer.Views.Data.Raw
 {
