@@ -32,6 +32,15 @@ namespace TorteDex.SensorExplorer.Tests
     public void Tool(string item) => Click(MainWindow.ToolStripView, item);
     public static Control Value(VectorView view, int index) => view.Controls[0].Controls[2 * index + 1];
 
+    public IDataSet Import(string text)
+    {
+      NextFile = Path.GetTempFileName();
+      File.WriteAllText(NextFile, text);
+      Tree(Common.DataSetTypeId, "Import Data Log");
+      return Sets.Last();
+    }
+    public const string Log = "Time\tAttitude.Yaw\tAttitude.Pitch\tAttitude.Roll\tGps.Latitude\tGps.Longitude\tGps.Altitude\tSpeed\n0\t1.5\t-2\t3\t45\t-122.5\t10\t0.25\n0.05\t\t\t\t45.001\t-122.501\t11\t0.5\n";
+
     public IDataSet Record(int milliseconds)
     {
       Tool("Start Logging");
