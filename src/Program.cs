@@ -94,7 +94,7 @@ namespace TorteDex.SensorExplorer
       WindowingSystem = new WindowingSystem(Settings.Theme);
       GraphingSystem = new GraphingSystem(ElementRepo, Settings.PlottingEngine);
       MapSystem = new MapSystem(ElementRepo);
-      ProjectSystem = new ProjectSystem(ElementRepo, DataSystem, LoggingSystem, () => AskForFile(new SaveFileDialog { Filter = ProjectSystem.FileFilter }));
+      ProjectSystem = new ProjectSystem(ElementRepo, DataSystem, () => AskForFile(new SaveFileDialog { Filter = ProjectSystem.FileFilter }));
       Hacks = new Hacks(DataSystem);
       var dataImportSystem = new DataImportSystem(DataSystem, LoggingSystem, () => AskForFile(new OpenFileDialog { Filter = "Data logs (*.txt)|*.txt|All files|*.*" }));
 

@@ -9,8 +9,6 @@ namespace TorteDex.Maths.LinearAlgebra
 
     public Vector(params double[] components) => Components = components;
 
-    public double this[int index] => Components[index];
-
     public double Magnitude => Math.Sqrt(Components.Sum(c => c * c));
   }
 

@@ -20,15 +20,13 @@ namespace TorteDex.SensorExplorer.Model.Projects
     public const string FileFilter = "Sensor Explorer projects (*.sep)|*.sep";
     private readonly IElementRepository _elementRepo;
     private readonly IDataSystem _dataSystem;
-    private readonly ILoggingSystem _log;
     private readonly Func<string> _askForSaveLocation;
     private string _saveFileLocation;
 
-    public ProjectSystem(IElementRepository elementRepo, IDataSystem dataSystem, ILoggingSystem log, Func<string> askForSaveLocation)
+    public ProjectSystem(IElementRepository elementRepo, IDataSystem dataSystem, Func<string> askForSaveLocation)
     {
       _elementRepo = elementRepo;
       _dataSystem = dataSystem;
-      _log = log;
       _askForSaveLocation = askForSaveLocation;
     }
 
@@ -69,7 +67,6 @@ namespace TorteDex.SensorExplorer.Model.Projects
       using (var stream = File.OpenRead(path))
         foreach (var dataSet in (DataSet[])new BinaryFormatter().Deserialize(stream)) _dataSystem.LoadDataSet(dataSet);
       SaveFileLocation = path;
-      _log.AppendLog(LogLevel.Info, "Project", "Project opened from " + path + ".");
     }
 
     private void Save(string path)
@@ -77,7 +74,6 @@ namespace TorteDex.SensorExplorer.Model.Projects
       using (var stream = File.Create(path))
         new BinaryFormatter().Serialize(stream, _elementRepo.RetrieveElementList(Common.DataSetTypeId).OfType<DataSet>().ToArray());
       SaveFileLocation = path;
-      _log.AppendLog(LogLevel.Info, "Project", "Project saved to " + path + ".");
     }
   }
 }

@@ -27,7 +27,7 @@ namespace TorteDex.SensorExplorer.Views.Data.Raw
     {
       set
       {
-        for (var i = 0; i < _values.Length; i++) _values[i].Text = value[i].ToString(DoubleToStringConversion);
+        for (var i = 0; i < _values.Length; i++) _values[i].Text = value.Components[i].ToString(DoubleToStringConversion);
       }
     }
 
