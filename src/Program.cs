@@ -105,7 +105,7 @@ namespace TorteDex.SensorExplorer
       new ToolStripController(w.ToolStripView, SensorSystem, Playback, DataSystem, DataLogger, Hacks, ElementRepo, w.StatusBar);
       new ProjectController(w.ProjectView, this, GraphingSystem, Playback, DataSystem, SensorSystem, Hacks, MapSystem, dataImportSystem, ElementRepo);
       new SensorListController(w.SensorList, SensorSystem, this, ElementRepo);
-      new DataStreamListController(w.DataStreamList, DataSystem, System.Drawing.SystemIcons.Information.ToBitmap());
+      new DataStreamListController(w.DataStreamList, DataSystem, SystemIcons.Information.ToBitmap());
       new DataLoggerController(w.DataLoggerView, DataLogger, this, DataSystem);
       new PlaybackController(w.PlaybackView, Playback);
       new Vn100FilterSimulatorController(w.FilterSimulatorView, new BasicFilterSimulator(), DataSystem, this);
@@ -226,7 +226,7 @@ namespace TorteDex.SensorExplorer
 
     public void CreateNewDerivedDataStream()
     {
-      using (var form = new Form { Text = "New Derived Data Stream", ClientSize = new System.Drawing.Size(300, 40) })
+      using (var form = new Form { Text = "New Derived Data Stream", ClientSize = new Size(300, 40) })
       {
         var choice = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name", Width = 200 };
         choice.Items.AddRange(DataSystem.DataStreams.Where(d => d.Type == typeof(Vector3)).ToArray());

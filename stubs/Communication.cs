@@ -14,7 +14,7 @@ namespace TorteDex.Communication
   public class VnSerialPort : ISimpleStream
   {
     private readonly SerialPort _port;
-    private readonly System.Windows.Forms.Timer _pollTimer = new System.Windows.Forms.Timer { Interval = 50 };
+    private readonly Timer _pollTimer = new Timer { Interval = 50 };
     private readonly StringBuilder _received = new StringBuilder();
     private Stream _stream;
 

@@ -8,7 +8,7 @@ namespace TorteDex.SensorExplorer.Tests
     {
       var view = MainWindow.DropDataStream(Connect("COM1").DataStreams[0]);
       Pump(200);
-      var shown = string.Join(" ", view.Controls[0].Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text));
+      var shown = string.Join(" ", view.Controls[0].Controls.Cast<Control>().Select(c => c.Text));
       Assert.Matches(@"^Yaw -?\d+\.\d{3} Pitch -?\d+\.\d{3} Roll -?\d+\.\d{3}$", shown);
       Pump(150);
       Assert.NotEqual(shown.Split(' ')[1], Value(view, 0).Text);
@@ -63,7 +63,7 @@ namespace TorteDex.SensorExplorer.Tests
       Assert.Equal(DataMode.Playback, DataSystem.DataMode);
       Pump(250);
       Assert.InRange(xs.IndexOf(label.Text), 2, xs.Count - 3);
-      foreach (var click in new System.Action[] { MainWindow.PlaybackView.MasterPlayStop.PerformClick, () => Tool("Play"), () => Tool("Stop"), MainWindow.PlaybackView.MasterPlayStop.PerformClick })
+      foreach (var click in new Action[] { MainWindow.PlaybackView.MasterPlayStop.PerformClick, () => Tool("Play"), () => Tool("Stop"), MainWindow.PlaybackView.MasterPlayStop.PerformClick })
       {
         var state = Playback.State;
         click();

@@ -6,7 +6,7 @@ namespace TorteDex.SensorExplorer.Tests
   public class SensorTests : TestProgram
   {
     static Vn100 Device(Sensor s) => (Vn100)s.LowLevelAccess;
-    static bool Tared(Sensor s) => System.Math.Abs(Device(s).ReadYawPitchRoll().RollInDegs) < 0.01;
+    static bool Tared(Sensor s) => Math.Abs(Device(s).ReadYawPitchRoll().RollInDegs) < 0.01;
 
     [Fact]
     public void StartShowsEveryPanel()

@@ -14,6 +14,8 @@ namespace TorteDex.SensorExplorer.Tests
     public readonly List<string> Captions = new List<string>();
     public string NextFile;
 
+    static TestProgram() => Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+
     public TestProgram()
     {
       MainWindow.Show();

@@ -122,7 +122,7 @@ namespace TorteDex.SensorExplorer.Tests
       }
       var filter = new BasicFilterSimulator();
       filter.StartSimulation(turn, streams[0], streams[1], streams[2]);
-      while (filter.CurrentSimulationProgress < 100) Pump(10);
+      for (var i = 0; i < 200 && filter.CurrentSimulationProgress < 100; i++) Pump(10);
       Assert.Equal(119.6, ((YawPitchRoll)filter.CurrentSimulationDataSet.Samples.Last().Values[0]).YawInDegs, 0);
     }
   }

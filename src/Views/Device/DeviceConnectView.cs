@@ -18,7 +18,7 @@ namespace TorteDex.SensorExplorer.Views.Device
     public DeviceConnectView()
     {
       Text = "Connect To Sensor";
-      ClientSize = new System.Drawing.Size(300, 150);
+      ClientSize = new Size(300, 150);
       var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2 };
       foreach (var row in new[] { Tuple.Create("Device type", (Control)DeviceTypes), Tuple.Create("Port", (Control)Port), Tuple.Create("Baud rate", (Control)Baudrate) })
       {

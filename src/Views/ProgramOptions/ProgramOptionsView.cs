@@ -15,7 +15,7 @@ namespace TorteDex.SensorExplorer.Views.ProgramOptions
     public ProgramOptionsView()
     {
       Text = "Options";
-      ClientSize = new System.Drawing.Size(420, 260);
+      ClientSize = new Size(420, 260);
       Items = new ObservableCollection<ProgramOptionsItem>();
       var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
       buttons.Controls.AddRange(new Control[] { Ok, Cancel });

@@ -81,7 +81,7 @@ namespace TorteDex.SensorExplorer.Views.Data.Export
     public DataExportWizardView(string dataSetName)
     {
       Text = "Export DataSet '" + dataSetName + "'";
-      ClientSize = new System.Drawing.Size(640, 400);
+      ClientSize = new Size(640, 400);
       ExportOptions = new ObservableCollection<DataExportViewOption>();
       var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
       buttons.Controls.AddRange(new Control[] { Export, Cancel });
