@@ -66,7 +66,7 @@ namespace TorteDex.SensorExplorer.Model.Data
     private void DataSystemLiveSampleReceived(object sender, DoubleValueEventArgs<DataStream[], object[]> e)
     {
       if (!IsRecording || _dataSystem.DataMode != DataMode.LiveData) return;
-      var values = _recording.DataStreams.Select(ds => Array.IndexOf(e.Item1, ds)).Select(i => i < 0 ? null : e.Item2[i]).ToArray();
+      var values = DataSystem.ValuesOf(_recording.DataStreams, e.Item1, e.Item2);
       if (values.Any(v => v != null)) _recording.AddSample((DateTime.Now - _recordingStart).TotalSeconds, values);
     }
   }

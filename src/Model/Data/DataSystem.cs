@@ -49,15 +49,17 @@ namespace TorteDex.SensorExplorer.Model.Data
     // Hands a sample to each listener of one of its streams, in the order of the listener's streams.
     public void PublishSample(DataStream[] dataStreams, object[] values, DataMode source)
     {
-      if (source == DataMode.LiveData && LiveSampleReceived != null)
-        LiveSampleReceived(this, new DoubleValueEventArgs<DataStream[], object[]>(dataStreams, values));
+      if (source == DataMode.LiveData) LiveSampleReceived?.Invoke(this, new DoubleValueEventArgs<DataStream[], object[]>(dataStreams, values));
       if (source != DataMode || (source == DataMode.LiveData && IsLiveDataPaused)) return;
       foreach (var l in _listeners.ToArray())
       {
         if (!l.Item3.Any(dataStreams.Contains)) continue;
-        l.Item1(l.Item2, l.Item3.Select(ds => Array.IndexOf(dataStreams, ds)).Select(i => i < 0 ? null : values[i]).ToArray());
+        l.Item1(l.Item2, ValuesOf(l.Item3, dataStreams, values));
       }
     }
+
+    public static object[] ValuesOf(DataStream[] wanted, DataStream[] dataStreams, object[] values) =>
+      wanted.Select(ds => Array.IndexOf(dataStreams, ds)).Select(i => i < 0 ? null : values[i]).ToArray();
 
     public void LoadDataSet(IDataSet dataSet)
     {

@@ -38,7 +38,7 @@ namespace TorteDex.SensorExplorer.Model.ProgramSystem
 
   public interface IHacks
   {
-    DataStream CreatePollingAgent(Sensor sensor, int rateInHz);
+    void CreatePollingAgent(Sensor sensor, int rateInHz);
   }
 
   public class Hacks : IHacks
@@ -48,7 +48,7 @@ namespace TorteDex.SensorExplorer.Model.ProgramSystem
     public Hacks(IDataSystem dataSystem) => _dataSystem = dataSystem;
 
     // Polls the device's yaw, pitch and roll into a new stream of the sensor until the device stops answering.
-    public DataStream CreatePollingAgent(Sensor sensor, int rateInHz)
+    public void CreatePollingAgent(Sensor sensor, int rateInHz)
     {
       var device = (Vn100)sensor.LowLevelAccess;
       var stream = new DataStream(string.Format("Polled Yaw Pitch Roll ({0} Hz)", rateInHz), typeof(YawPitchRoll));
@@ -68,7 +68,6 @@ namespace TorteDex.SensorExplorer.Model.ProgramSystem
       sensor.DataStreams.Add(stream);
       _dataSystem.DataStreams.Add(stream);
       timer.Start();
-      return stream;
     }
   }
 }

@@ -4,7 +4,7 @@ namespace TorteDex.SensorExplorer.Model.Systems
   public interface ISensorSystem : INotifyPropertyChanged
   {
     Sensor PrimarySelectedSensor { get; }
-    Sensor ConnectToSensor(ConnectionParameters connectionParameters, ISensorPackageV1 sensorPackage, object connectOptions);
+    void ConnectToSensor(ConnectionParameters connectionParameters, ISensorPackageV1 sensorPackage, object connectOptions);
     void DisconnectSensor(Sensor sensor);
   }
 
@@ -29,13 +29,12 @@ namespace TorteDex.SensorExplorer.Model.Systems
 
     public Sensor PrimarySelectedSensor => _elementRepo.PrimarySelectedElement as Sensor;
 
-    public Sensor ConnectToSensor(ConnectionParameters connectionParameters, ISensorPackageV1 sensorPackage, object connectOptions)
+    public void ConnectToSensor(ConnectionParameters connectionParameters, ISensorPackageV1 sensorPackage, object connectOptions)
     {
       var sensor = sensorPackage.ConnectToSensor(connectionParameters);
       foreach (var ds in sensor.DataStreams) _dataSystem.DataStreams.Add(ds);
       _elementRepo.AddElement(Common.SensorTypeId, sensor);
       _log.AppendLog(LogLevel.Info, "Sensors", "Connected to " + sensor.Name + " (" + sensor.Model + ").");
-      return sensor;
     }
 
     public void DisconnectSensor(Sensor sensor)
