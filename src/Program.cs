@@ -200,7 +200,7 @@ namespace TorteDex.SensorExplorer
     public void ShowHelpContents() => Open(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
 
     // Mono's shell execute does not reach the desktop's opener, so elsewhere than Windows it is run directly.
-    private static void Open(string path)
+    internal static void Open(string path)
     {
       if (Environment.OSVersion.Platform == PlatformID.Win32NT) Process.Start(path);
       else Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });

@@ -121,8 +121,10 @@ namespace TorteDex.SensorExplorer.Tests
         turn.AddSample(0.02 * i, new object[] { new Vector3(0, 0, -9.8), new Vector3(0.2 * Math.Cos(yaw), -0.2 * Math.Sin(yaw), 0.4), new Vector3(0, 0, 0.349) });
       }
       var filter = new BasicFilterSimulator();
+      var finished = false;
+      filter.SimulationFinished += (s, e) => finished = true;
       filter.StartSimulation(turn, streams[0], streams[1], streams[2]);
-      for (var i = 0; i < 200 && filter.CurrentSimulationProgress < 100; i++) Pump(10);
+      for (var i = 0; i < 200 && !finished; i++) Pump(10);
       Assert.Equal(119.6, ((YawPitchRoll)filter.CurrentSimulationDataSet.Samples.Last().Values[0]).YawInDegs, 0);
     }
   }

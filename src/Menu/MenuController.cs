@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using TorteDex.SensorExplorer.Model;
 using TorteDex.SensorExplorer.Model.Data;
 using TorteDex.SensorExplorer.Model.Graphics;
@@ -124,7 +123,7 @@ namespace TorteDex.SensorExplorer.Controllers.Menu
 
     private void MenuWebsite (object sender, EventArgs e)
     {
-      Process.Start ("http://www.tortedex.com/");
+      Program.Open ("http://www.tortedex.com/");
     }
 
     private void MenuHelpContents (object sender, EventArgs e)
