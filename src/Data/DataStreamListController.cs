@@ -28,8 +28,6 @@ namespace TorteDex.SensorExplorer.Controllers.Data
       _dsListView.RequestAddItem += DsListViewRequestAddItem;
       _dsListView.RequestRemoveItem += DsListViewRequestRemoveItem;
       _dsListView.SelectedItems.CollectionChanged += SelectedItemsCollectionChanged;
-      // Only Add and Remove change the list; Reset, Replace and Move are ignored, so a cleared
-      // stream collection leaves stale items behind.
       _dataSystem.DataStreams.CollectionChanged += DataStreamsCollectionChanged;
 
       // Fills the list with the streams already present, since the collection handler sees only
@@ -73,6 +71,10 @@ namespace TorteDex.SensorExplorer.Controllers.Data
           var c = _dsListView.ItemList.Where(x => ds.Equals(x.Tag)).First();
           _dsListView.ItemList.Remove(c);
         }
+      }
+      else if(e.Action == NotifyCollectionChangedAction.Reset)
+      {
+        UpdateListItems();
       }
     }
 

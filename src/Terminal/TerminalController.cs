@@ -50,6 +50,7 @@ namespace TorteDex.SensorExplorer.Controllers.Terminal
             _comPortUpdateTimer.Interval = 1000;
             _comPortUpdateTimer.Tick += ComPortUpdateTimerTick;
             _comPortUpdateTimer.Start();
+            _terminalView.Disposed += (s, e) => _comPortUpdateTimer.Stop();
         }
 
         /// <summary>
@@ -68,7 +69,8 @@ namespace TorteDex.SensorExplorer.Controllers.Terminal
         public void AutomaticallyConnectToSensor(Sensor sensor)
         {
             ConnectToSensor(sensor);
-            _terminalView.UpdateDisplayAfterFullConnectionToSensorIsMade(sensor);
+            if (_sensor != null)
+                _terminalView.UpdateDisplayAfterFullConnectionToSensorIsMade(sensor);
         }
 
         private void TerminalViewRequestDisconnectFromSensor(object sender, EventArgs e)
