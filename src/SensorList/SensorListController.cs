@@ -106,12 +106,12 @@ namespace TorteDex.SensorExplorer.Controllers.SensorList
                     // PropertyChanged event and keeps the item's name current.
                     new global::SensorExplorer.Controllers.SensorList.SensorSyncer(s, newItem);
 
-                    var traits = _elementRepo.RetrieveElementList(Common.DevicePackageTypeId).Cast<ISensorPackageV1>();
+                    var packages = _elementRepo.RetrieveElementList(Common.DevicePackageTypeId).Cast<ISensorPackageV1>();
                     // First throws if no registered device package can handle this sensor, so
                     // every connected sensor must have a matching package.
-                    var canHandleThisSensor = traits.Where(x => x.CanHandleThisSensor(s)).First();
+                    var package = packages.Where(x => x.CanHandleThisSensor(s)).First();
                     newItem.CommonDeviceCommands =
-                        new Dictionary<string, EventHandler>(canHandleThisSensor.GetCommonCommandsForDevice(s));
+                        new Dictionary<string, EventHandler>(package.GetCommonCommandsForDevice(s));
 
                     _sensorListView.ItemList.Add(newItem);
                 }
@@ -144,17 +144,17 @@ namespace SensorExplorer.Controllers.SensorList
     /// </summary>
     public class SensorSyncer
     {
-        private readonly Sensor _s;
+        private readonly Sensor _sensor;
         private readonly ItemListItem _ili;
 
         public SensorSyncer(Sensor sensorToSync, ItemListItem itemListItem)
         {
-            _s= sensorToSync;
+            _sensor = sensorToSync;
             _ili = itemListItem;
 
             // The handler is never removed, so the sensor keeps this syncer and its list item
             // referenced.
-            _s.PropertyChanged += SensorPropertyChanged;
+            _sensor.PropertyChanged += SensorPropertyChanged;
             SyncDisplayName();
         }
 
@@ -170,7 +170,7 @@ namespace SensorExplorer.Controllers.SensorList
 
         private void SyncDisplayName()
         {
-            _ili.Name = _s.Name + " | " + _s.Model;
+            _ili.Name = _sensor.Name + " | " + _sensor.Model;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace TorteDex.SensorExplorer.Controllers.Terminal
 
             UpdateSensorListing();
             UpdateComPortListing();
-            UpdateBuadrateListing();
+            UpdateBaudrateListing();
 
             // Polling every 1000 ms keeps ports that are plugged in or removed current in the
             // list.
@@ -116,17 +116,17 @@ namespace TorteDex.SensorExplorer.Controllers.Terminal
         private void TerminalViewRequestConnectToComPort(object sender, EventArgs e)
         {
             var comPort = _terminalView.SelectedComPort;
-            var badrate = _terminalView.SelectedBaudrate;
+            var baudrate = _terminalView.SelectedBaudrate;
 
             // A port already owned by a connected sensor is refused, so that the sensor's port is
             // not opened twice.
             var activeSensors = _elementRepo.RetrieveElementList(Common.SensorTypeId).Cast<Sensor>();
             foreach (var s in activeSensors)
             {
-                var lla = s.LowLevelAccess as VnDevice;
-                if (lla != null)
+                var device = s.LowLevelAccess as VnDevice;
+                if (device != null)
                 {
-                    if (lla.SerialPortName == comPort)
+                    if (device.SerialPortName == comPort)
                     {
                         KryptonMessageBox.Show(
                             string.Format("Unable to connect to COM port ({0}) since it is being used by the sensor ({1}). Please try connecting directly to the Sensor instead of to the COM port.", comPort, s.Name),
@@ -136,14 +136,14 @@ namespace TorteDex.SensorExplorer.Controllers.Terminal
                 }
             }
 
-            _vnSerialPort = new VnSerialPort(comPort, badrate);
+            _vnSerialPort = new VnSerialPort(comPort, baudrate);
             // The view attaches to the port before Connect, so that data arriving at the start of
             // the connection is shown.
             _terminalView.ConnectToComPort(_vnSerialPort);
             _vnSerialPort.Connect();
         }
 
-        private void UpdateBuadrateListing()
+        private void UpdateBaudrateListing()
         {
             _terminalView.UpdateBaudrateListing(VnDevice.SupportedBaudrates.ToList());
         }

@@ -153,11 +153,11 @@ namespace TorteDex.SensorExplorer.Controllers.ToolStrips
             // The foreach cast assumes that every element returned for SensorTypeId is a Sensor.
             foreach (Sensor s in sensorElementList)
             {
-                var currentSensor = s.LowLevelAccess as VnDevice;
+                var device = s.LowLevelAccess as VnDevice;
                 // Devices that are not VN-100 are skipped rather than treated as errors.
-                if (currentSensor == null) continue;
-                if (!currentSensor.IsVn100) continue;
-                var vn = currentSensor as Vn100;
+                if (device == null) continue;
+                if (!device.IsVn100) continue;
+                var vn = device as Vn100;
                 //do a tare for every sensor
                 vn.Tare(true);
             }
