@@ -55,21 +55,17 @@ namespace TorteDex.SensorExplorer.Controllers.Data
     {
       if(e.Action == NotifyCollectionChangedAction.Add)
       {
-        foreach(var item in e.NewItems)
+        foreach(DataStream ds in e.NewItems)
         {
-          var ds = (DataStream)item;
           AddDataStreamToItemList(ds);
         }
       }
       else if(e.Action == NotifyCollectionChangedAction.Remove)
       {
-        foreach (var item in e.OldItems)
+        foreach (DataStream ds in e.OldItems)
         {
-          var ds = (DataStream)item;
-
           // Finds the item by the stream kept in its Tag; First throws when no item matches.
-          var c = _dsListView.ItemList.Where(x => ds.Equals(x.Tag)).First();
-          _dsListView.ItemList.Remove(c);
+          _dsListView.ItemList.Remove(_dsListView.ItemList.Where(x => ds.Equals(x.Tag)).First());
         }
       }
       else if(e.Action == NotifyCollectionChangedAction.Reset)
@@ -95,7 +91,7 @@ namespace TorteDex.SensorExplorer.Controllers.Data
       ili.DisplayImage = _dsIcon;
       ili.PreferredDragDropType = typeof(DataStream);
       // The syncer only sets the item name from the stream name when it is constructed.
-      var dst = new DataStreamSyncer(ds, ili);
+      new DataStreamSyncer(ds, ili);
       _dsListView.ItemList.Add(ili);
     }
   }

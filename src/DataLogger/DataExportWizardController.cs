@@ -54,7 +54,7 @@ namespace TorteDex.SensorExplorer.Controllers.DataLogger
       }
     }
 
-    private void DataExportWizardViewPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    private void DataExportWizardViewPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       this.RefreshDataPreview();
     }

@@ -149,7 +149,7 @@ namespace TorteDex.SensorExplorer.Controllers.Project
             }
             catch (VnDeviceException vde)
             {
-                KryptonMessageBox.Show(vde.Message, "Sensor Error Received", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                KryptonMessageBox.Show(vde.Message, "Sensor Error Received", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -178,7 +178,7 @@ namespace TorteDex.SensorExplorer.Controllers.Project
         private void ProjectViewRequestDeleteRecording(object sender, SingleValueEventArgs<IDataSet> e)
         {
             // Defaults to No (Button2), so pressing Enter does not delete the data set.
-            var result = ComponentFactory.Krypton.Toolkit.KryptonMessageBox.Show("Are you sure you want to delete this DataSet?", "Delete DataSet Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+            var result = KryptonMessageBox.Show("Are you sure you want to delete this DataSet?", "Delete DataSet Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
             if (result == DialogResult.Yes)
             {
                 _dataSystem.RemoveDataSet(e.Item);
